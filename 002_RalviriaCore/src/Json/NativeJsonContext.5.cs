@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace Ralviria.Core.Json;
+
+[JsonSourceGenerationOptions(
+    PropertyNamingPolicy = JsonKnownNamingPolicy.SnakeCaseLower,
+    NumberHandling = JsonNumberHandling.AllowReadingFromString,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    UseStringEnumConverter = true)]
+[JsonSerializable(typeof(NativeListResponse))]
+[JsonSerializable(typeof(NativeSearchResponse))]
+[JsonSerializable(typeof(NativeDashboardResponse))]
+[JsonSerializable(typeof(NativeBrowseResponse))]
+[JsonSerializable(typeof(NativeTagsResponse))]
+[JsonSerializable(typeof(NativeFolderOptionsResponse))]
+[JsonSerializable(typeof(NativeBulkAnswer))]
+[JsonSerializable(typeof(NativeFolderDeleteAnswer))]
+[JsonSerializable(typeof(NativeWriteReply))]
+[JsonSerializable(typeof(NativeCreatedTag))]
+[JsonSerializable(typeof(NativeErrorBody))]
+[JsonSerializable(typeof(Ralviria.Core.Restoration.WindowSet))]
+[JsonSerializable(typeof(NativeNote[]))]
+[JsonSerializable(typeof(Dictionary<string, string>))]
+public sealed partial class NativeJsonContext : JsonSerializerContext
+{
+}
