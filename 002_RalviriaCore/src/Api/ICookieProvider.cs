@@ -1,5 +1,11 @@
 namespace Ralviria.Core.Api;
 
+/// <summary>The cookies a request to a URL carries: the web view's session.</summary>
+public interface ICookieProvider
+{
+    Task<IReadOnlyList<SessionCookie>> GetCookiesAsync(Uri url, CancellationToken cancellationToken = default);
+}
+
 /// <summary>
 /// One cookie: its name and value plus the domain and path it is scoped to.
 /// </summary>

@@ -36,3 +36,21 @@ public sealed record MenuEntry(AppCommand? Command, KeyChord? ShownChord = null,
 
 /// <summary>A titlebar dropdown: its heading and its entries in order.</summary>
 public sealed record MenuSpec(string Title, IReadOnlyList<MenuEntry> Entries);
+
+/// <summary>Every command a menu item, shortcut or page key can run.</summary>
+public enum AppCommand
+{
+    NewNote, NewFolder, NewWindow, SaveNote, CloseWindow, Exit,
+    Undo, Redo, Cut, Copy, Paste, SelectAll,
+    ToggleSidebar, Reload, Back, GoDashboard, GoInbox, GoSearch, GoSettings, Settings,
+    NoteOpenInNewWindow, NoteMoveTo, NoteArchive, NoteMoveToRecycleBin, NoteCopyLink,
+    ListPrevious, ListNext,
+    Help, CheckForUpdates, About,
+}
+
+/// <summary>Who carries a command out: the app, the focused web page, or the list.</summary>
+public enum CommandOwner { App, Web, List }
+
+/// <summary>Modifier keys, with the values of WinUI's VirtualKeyModifiers.</summary>
+[Flags]
+public enum KeyModifiers { None = 0, Control = 1, Alt = 2, Shift = 4 }

@@ -8,6 +8,16 @@ namespace Ralviria.Core.Commands;
 public static class Shortcuts
 {
     /// <summary>
+    /// Numeric virtual-key codes: 188 is the comma key, 37 Left, 116 F5, 112 F1 and 115 F4,
+    /// matching the 38 and 40 used for Up and Down in the list commands.
+    /// </summary>
+    private static readonly KeyChord CtrlComma = new(KeyModifiers.Control, 188, ",");
+    private static readonly KeyChord AltLeft = new(KeyModifiers.Alt, 37, "Left");
+    private static readonly KeyChord F5 = new(KeyModifiers.None, 116, "F5");
+    private static readonly KeyChord F1 = new(KeyModifiers.None, 112, "F1");
+    private static readonly KeyChord AltF4 = new(KeyModifiers.Alt, 115, "F4");
+
+    /// <summary>
     /// Every command the app knows about, defined once so every menu and key handler reads the
     /// same definition.
     /// </summary>
@@ -164,16 +174,6 @@ public static class Shortcuts
         AppCommand.NoteArchive or
         AppCommand.NoteMoveToRecycleBin or
         AppCommand.NoteCopyLink;
-
-    /// <summary>
-    /// Numeric virtual-key codes: 188 is the comma key, 37 Left, 116 F5, 112 F1 and 115 F4,
-    /// matching the 38 and 40 used for Up and Down in the list commands.
-    /// </summary>
-    private static readonly KeyChord CtrlComma = new(KeyModifiers.Control, 188, ",");
-    private static readonly KeyChord AltLeft = new(KeyModifiers.Alt, 37, "Left");
-    private static readonly KeyChord F5 = new(KeyModifiers.None, 116, "F5");
-    private static readonly KeyChord F1 = new(KeyModifiers.None, 112, "F1");
-    private static readonly KeyChord AltF4 = new(KeyModifiers.Alt, 115, "F4");
 
     /// <summary>
     /// Plain item with no overrides, so title and chord come from the command's spec through

@@ -5,7 +5,9 @@ using Ralviria.Core.Restoration;
 
 namespace Ralviria.Core.Json;
 
-// Source-generated Native DTO context.
+// Source-generated serializer context for every Ralviria read/write DTO. Trimming- and AOT-safe.
+// The shared options use snake_case names, accept numbers written as strings, drop nulls on
+// write and serialize enums as strings.
 [JsonSerializable(typeof(NativeListResponse))]
 [JsonSerializable(typeof(NativeSearchResponse))]
 [JsonSerializable(typeof(NativeDashboardResponse))]

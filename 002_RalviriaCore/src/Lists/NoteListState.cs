@@ -476,3 +476,8 @@ public sealed class NoteSelection
     /// <summary>The ticked notes, in the order they were ticked.</summary>
     public IReadOnlyList<NativeNote> Notes => _ids.Select(id => _notes[id]).ToList();
 }
+
+/// <summary>
+/// What a selection may hold: only filable notes, or (None) any notes of one scope.
+/// </summary>
+public enum SelectionRule { FilableOnly, None }

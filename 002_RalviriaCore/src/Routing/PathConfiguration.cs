@@ -11,6 +11,11 @@ namespace Ralviria.Core.Routing
     /// in order of appearance and every rule whose patterns match the path contributes its properties.
     public sealed class PathConfiguration
     {
+        /// <summary>
+        /// Bounds each match so a pathological pattern or URL cannot stall navigation.
+        /// </summary>
+        private static readonly TimeSpan MatchTimeout = TimeSpan.FromMilliseconds(100);
+
         /// The path configuration embedded in the assembly, which needs no network to navigate.
         public static PathConfiguration BuiltIn { get; } = Parse(ReadBuiltIn());
 
@@ -123,11 +128,6 @@ namespace Ralviria.Core.Routing
         }
 
         public int RuleCount => _rules.Count;
-
-        /// <summary>
-        /// Bounds each match so a pathological pattern or URL cannot stall navigation.
-        /// </summary>
-        private static readonly TimeSpan MatchTimeout = TimeSpan.FromMilliseconds(100);
 
         private readonly IReadOnlyList<Rule> _rules;
 

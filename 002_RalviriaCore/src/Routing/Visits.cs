@@ -55,3 +55,25 @@ namespace Ralviria.Core.Routing
         public bool RefreshOnReturn { get; init; }
     }
 }
+
+namespace Ralviria.Core.Routing
+{
+    /// What a visit does: show a native list, the note pane, a web page or a modal, or leave the app.
+    public enum RouteKind
+    {
+        Ignore, ExternalBrowser, Download, OAuthStart, DismissModal, StayInModal, Modal, StayInPane,
+        WebPage, NativeList, NotePane,
+    }
+
+    /// Where a visit came from.
+    public enum VisitSource { NotePane, Modal, ListSide, Sidebar, App, Start }
+
+    /// The page's own visit action, as the wire names it (advance, replace, restore).
+    public enum VisitAction { Advance, Replace, Restore }
+
+    /// How a list-side web page joins the stack already shown.
+    public enum WebPresentation { Push, Replace, ReplaceRoot, Pop }
+
+    /// Which kind of modal a visit opens.
+    public enum ModalKind { None, Page, Compose, FolderForm }
+}

@@ -47,4 +47,10 @@ public sealed class SidebarRow
 
     /// <summary>Whether the row carries subfolders to disclose.</summary>
     public bool HasChildren => Children.Count > 0;
+
+    /// <summary>Whether the row is a folder.</summary>
+    public bool IsFolder => FolderId is not null;
 }
+
+/// <summary>The sidebar's sections, top to bottom.</summary>
+public enum SidebarSection { Places, Personal, Folders, Shared, Teams, More }

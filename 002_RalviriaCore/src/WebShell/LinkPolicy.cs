@@ -32,3 +32,6 @@ public static class LinkPolicy
         return LinkAction.Route;
     }
 }
+
+/// <summary>How a link the page opens is carried out.</summary>
+public enum LinkAction { Ignore, LaunchScheme, OpenNoteWindow, OpenExternally, Route }

@@ -36,3 +36,6 @@ public static class PermissionPolicy
         _ => PermissionAnswer.Deny,
     };
 }
+
+/// <summary>A permission answer, one for each of WebView2's permission states.</summary>
+public enum PermissionAnswer { Allow, Deny, DefaultBrowserBehavior }
