@@ -730,7 +730,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
             return;
         }
         _pendingFlash = null;
-        Window.Toasts.Show(flash.Message, flash.IsAlert ? ToastKind.Error : ToastKind.Success);
+        Window.Toasts.Show(flash.Message, flash.IsAlert ? ToastKind.Alert : ToastKind.Info);
     }
 
     private void Resized()
