@@ -46,6 +46,14 @@ public enum AppCommand
     NoteOpenInNewWindow, NoteMoveTo, NoteArchive, NoteMoveToRecycleBin, NoteCopyLink,
     ListPrevious, ListNext,
     Help, CheckForUpdates, About,
+
+    // The App's names for the same commands. Sign Out has no command of its own: it opens
+    // Settings like GoSettings. Older steps up the list like ListPrevious, Newer down.
+    New = NewNote, NewContainer = NewFolder, Save = SaveNote, Close = CloseWindow, Quit = Exit,
+    Sidebar = ToggleSidebar, Dashboard = GoDashboard, Inbox = GoInbox, Search = GoSearch,
+    SignOut = GoSettings, OpenInNewWindow = NoteOpenInNewWindow, Move = NoteMoveTo,
+    Archive = NoteArchive, Delete = NoteMoveToRecycleBin, CopyLink = NoteCopyLink,
+    Older = ListPrevious, Newer = ListNext,
 }
 
 /// <summary>Who carries a command out: the app, the focused web page, or the list.</summary>
@@ -53,4 +61,4 @@ public enum CommandOwner { App, Web, List }
 
 /// <summary>Modifier keys, with the values of WinUI's VirtualKeyModifiers.</summary>
 [Flags]
-public enum KeyModifiers { None = 0, Control = 1, Alt = 2, Shift = 4 }
+public enum KeyModifiers { None = 0, Control = 1, Alt = 2, Shift = 4, Command = Control }
