@@ -146,7 +146,7 @@ public sealed class DashboardScreen : NoteScreenBase
             bool pageView = _pageViewOwed;
             var response = await Services.Api.GetAsync(
                 url, NativeJsonContext.Default.NativeDashboardResponse,
-                pageView: pageView, cancel: cancel.Token);
+                pageView: pageView, cacheAnswer: true, cancellationToken: cancel.Token);
             // A superseded or disposed load must not touch the screen or clear _load, which now
             // belongs to the newer load.
             if (cancel.IsCancellationRequested || IsDisposed)
@@ -220,7 +220,7 @@ public sealed class DashboardScreen : NoteScreenBase
 
     private void ShowError(Exception error)
     {
-        string message = Failures.ListMessage(error, "Your dashboard", reachable: true).Item1;
+        string message = Failures.ListMessage(error, "Your dashboard", showing: true).Item1;
         // A refresh failure keeps the current content, naming the failure in
         // a toast. With nothing shown yet, there is nothing to keep.
         if (_response != null && !Failures.IsAccessLost(error))

@@ -81,7 +81,7 @@ public sealed class NotesListScreen : PagedNoteScreen
         Uri url, bool pageView, bool cacheAnswer, CancellationToken token) =>
         await Services.Api.GetAsync(
             url, NativeJsonContext.Default.NativeListResponse,
-            pageView: pageView, cacheAnswer: cacheAnswer, token: token);
+            pageView: pageView, cacheAnswer: cacheAnswer, cancellationToken: token);
 
     protected override async Task<NativeNotePage?> CachedAsync(Uri url) =>
         await Services.Api.CachedAsync(

@@ -73,7 +73,7 @@ public sealed class SearchScreen : PagedNoteScreen
         Uri url, bool pageView, bool cacheAnswer, CancellationToken token) =>
         await Services.Api.GetAsync(
             url, NativeJsonContext.Default.NativeSearchResponse,
-            pageView: pageView, headers: PreviewHeader, ct: token);
+            pageView: pageView, headers: PreviewHeader, cancellationToken: token);
 
     // When the route still asks for the current scope but the answer names another one,
     // the query takes the answer's scope.

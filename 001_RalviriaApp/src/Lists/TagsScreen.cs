@@ -201,7 +201,7 @@ public sealed partial class TagsScreen : INativeListScreen
             // page view may clear it.
             var pageView = _pageViewOwed;
             var response = await _services.Api.GetAsync(url, NativeJsonContext.Default.NativeTagsResponse,
-                pageView, recordPageView: true, cancellationToken: cancel.Token);
+                pageView, cacheAnswer: true, cancellationToken: cancel.Token);
             // A superseded load leaves the page view owed to the load that replaced it.
             if (cancel.IsCancellationRequested || _disposed || _window.IsClosed)
             {

@@ -19,6 +19,7 @@ namespace Ralviria.Core.Json;
 [JsonSerializable(typeof(NativeWriteReply))]
 [JsonSerializable(typeof(NativeCreatedTag))]
 [JsonSerializable(typeof(NativeErrorBody))]
+[JsonSerializable(typeof(NativeWriteRequest))]
 [JsonSerializable(typeof(WindowSet))]
 [JsonSerializable(typeof(NativeNote[]))]
 [JsonSerializable(typeof(Dictionary<string, string>))]
