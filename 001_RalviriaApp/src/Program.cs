@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS;
 using Ralviria.App.Release;
 using Ralviria.App.Shell;
 using Microsoft.UI.Dispatching;
@@ -23,6 +24,14 @@ public static class Program
             .OnBeforeUninstallFastCallback(Updater.Uninstalling)
             .Run();
 
+        // Loads the Windows App Runtime before any of its types is used; without it nothing below
+        // can run, so the start fails with its HRESULT.
+        int loaded = NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
+        if (loaded < 0)
+        {
+            return loaded;
+        }
+
         // Must come before any WinRT object is created, including those used by the
         // single-instance check.
         ComWrappersSupport.InitializeComWrappers();
@@ -42,7 +51,7 @@ public static class Program
             // Installs the dispatcher context, so awaits in app code resume on the UI thread. The
             // routing refresh depends on this.
             SynchronizationContext.SetSynchronizationContext(new DispatcherQueueSynchronizationContext(DispatcherQueue.GetForCurrentThread()));
-            _ = new App();
+            new App();
         });
         return 0;
     }

@@ -311,7 +311,7 @@ public static class Updater
             // Start the installer before the app quits, so the PID to wait on still exists.
             // No arguments are passed along.
             manager.WaitExitThenApplyUpdates(ready, silent: false);
-            await services.Windows.QuitAsync(restart: true);
+            await services.Windows.QuitAsync(alreadyConfirmed: true);
         }
         catch (Exception error)
         {
@@ -396,17 +396,24 @@ public static class Updater
     }
 
     /// <summary>
-    /// Where this build looks for updates: <see cref="FeedUrl"/>, and only when it is an HTTPS URL.
-    /// Otherwise an empty string.
+    /// Where this build looks for updates: the feed named by <see cref="FeedOverrideVariable"/> when
+    /// it is set, else <see cref="FeedUrl"/>, and only when it is an HTTPS URL. Otherwise an empty
+    /// string.
     /// </summary>
     private static string Feed()
     {
-        if (!FeedUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+        var feed = Environment.GetEnvironmentVariable(FeedOverrideVariable);
+        if (string.IsNullOrEmpty(feed))
+        {
+            feed = FeedUrl;
+        }
+
+        if (!feed.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
         {
             return "";
         }
 
-        return FeedUrl;
+        return feed;
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Color = Windows.UI.Color;
-using Ralviria.Core.Model;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 
