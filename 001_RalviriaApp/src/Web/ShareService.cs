@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
-using Ralviria.App.Composition;
 using Ralviria.App.Contracts;
+using Ralviria.App.Shell;
+using WinRT.Interop;
 using Microsoft.UI.Xaml;
 using Windows.ApplicationModel.DataTransfer;
 
@@ -21,18 +22,15 @@ public sealed class ShareService : IShareService
     /// </summary>
     private readonly Dictionary<nint, (DataTransferManager Manager, Pending Pending)> _managers = new();
 
-    public void Share(Uri url, string? title)
+    public void ShareLink(Uri url, string? title, IAppWindow window)
     {
         WebLog.Guard("share", () =>
         {
-            if (Application.Current is RalviriaApp ralviria)
-            {
-                // Brings an app window forward first, so the foreground handle read next belongs
-                // to this app when one of its windows is open.
-                ralviria.ForegroundAppWindows().FirstOrDefault()?.Activate();
-            }
+            // Brings the asking window forward first, so the foreground handle read next belongs
+            // to this app.
+            window.Activate();
 
-            nint handle = AppWindows.CurrentForegroundHandle();
+            nint handle = window.Services.Windows is WindowManager windows ? windows.CurrentForegroundHandle() : 0;
             if (handle == 0)
             {
                 throw new InvalidOperationException("No app window is available to anchor the Share sheet.");
@@ -76,10 +74,9 @@ public sealed class ShareService : IShareService
 
                 // The handle is reused once a window closes, and a stale entry would
                 // then read another window's title bar.
-                if (Application.Current is RalviriaApp app
-                    && app.ForegroundAppWindows().FirstOrDefault(w => w.Handle.Value == handle) is { } window)
+                if (window.Services.Windows.All.FirstOrDefault(w => WindowNative.GetWindowHandle(w.Window) == handle) is { } owner)
                 {
-                    window.Closed += (_, _) => _managers.Remove(handle);
+                    owner.Closed += (_, _) => _managers.Remove(handle);
                 }
             }
 
