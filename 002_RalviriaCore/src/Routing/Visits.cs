@@ -63,17 +63,38 @@ namespace Ralviria.Core.Routing
     {
         Ignore, ExternalBrowser, Download, OAuthStart, DismissModal, StayInModal, Modal, StayInPane,
         WebPage, NativeList, NotePane,
+        // The App's names for the same routes. A modal that stays in itself is left to its page.
+        Unhandled = Ignore, OpenExternally = ExternalBrowser, OAuth = OAuthStart, ShowModal = Modal,
+        ReplacePane = StayInPane, ShowWeb = WebPage, ShowList = NativeList, ShowPane = NotePane,
     }
 
     /// Where a visit came from.
-    public enum VisitSource { NotePane, Modal, ListSide, Sidebar, App, Start }
+    public enum VisitSource
+    {
+        NotePane, Modal, ListSide, Sidebar, App, Start,
+        // The App's names: a row click, a typed or moved note, a link in a list and a sign-in's
+        // landing advance on the list side; menu places are the sidebar's; a web view's first
+        // load is its start; the app's own links and a sign-in callback are the app's.
+        Click = ListSide, Typed = ListSide, Navigation = ListSide, SignIn = ListSide,
+        UserNavigation = Sidebar, Initial = Start, AppInternal = App, Action = App,
+    }
 
     /// The page's own visit action, as the wire names it (advance, replace, restore).
     public enum VisitAction { Advance, Replace, Restore }
 
     /// How a list-side web page joins the stack already shown.
-    public enum WebPresentation { Push, Replace, ReplaceRoot, Pop }
+    public enum WebPresentation
+    {
+        Push, Replace, ReplaceRoot, Pop,
+        // The App's names for the same presentations.
+        Default = Push, Root = ReplaceRoot, Replacing = ReplaceRoot, ReturningToList = Pop,
+    }
 
     /// Which kind of modal a visit opens.
-    public enum ModalKind { None, Page, Compose, FolderForm }
+    public enum ModalKind
+    {
+        None, Page, Compose, FolderForm,
+        // The App's names for the same modals.
+        Capture = Compose, Folder = FolderForm,
+    }
 }
