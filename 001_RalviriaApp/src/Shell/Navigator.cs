@@ -118,7 +118,7 @@ public sealed class Navigator : INavigator
         {
             // When this visit rebuilt the list, the sidebar rebuilds its row first so both agree
             // on what is current; the native screens then reload from the server (#14).
-            _window.Sidebar.Refresh(selectionOnly: true);
+            _window.Sidebar.Refresh(force: true);
             foreach (var screen in listScreens)
                 if (_window.ListSide.Screens.Contains(screen)) screen.Reload(false);
 
@@ -173,7 +173,7 @@ public sealed class Navigator : INavigator
         // Reload(true) on the top screen only; screens beneath it keep what they show.
         _window.ListSide.Top?.Reload(true);
         if (_window.Pane.CurrentUrl is not null) _window.Pane.Reload();
-        _window.Sidebar.Refresh(selectionOnly: true);
+        _window.Sidebar.Refresh(force: true);
     }
 
     private void ShowList(RouteDecision decision, Uri url, VisitSource source, VisitOptions options)
