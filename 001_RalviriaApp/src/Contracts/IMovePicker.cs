@@ -12,5 +12,5 @@ public interface IMovePicker
     /// Callers must catch; failures are not folded into MoveChoice. A null teamId leaves the
     /// destinations unscoped to a team.
     /// </summary>
-    Task<MoveChoice> PickAsync(IAppWindow window, IReadOnlyList<NativeNote> notes, long? teamId = null);
+    Task<MoveChoice?> PickAsync(IAppWindow window, IReadOnlyList<NativeNote> notes, long? teamId = null);
 }

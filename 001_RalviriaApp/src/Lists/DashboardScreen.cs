@@ -195,10 +195,10 @@ public sealed class DashboardScreen : NoteScreenBase
         // Recorded so a later size change can tell whether the sidebar appeared or disappeared
         // since this build.
         _builtWithSidebar = Window.Sidebar.IsVisible;
-        _sections = DashboardSections.Build(response, Services.Server, sidebarVisible: _builtWithSidebar);
+        _sections = DashboardSections.Build(response, Services.Server, sidebarShowsFolders: _builtWithSidebar);
         Render();
         RaiseChanged();
-        ListLoaded();
+        ListLoaded(null);
     }
 
     private void HandOver()
@@ -270,7 +270,7 @@ public sealed class DashboardScreen : NoteScreenBase
                 rows.Add(RowEntry.ForElement($"{prefix}label", Constrained(
                     Ui.SectionLabel(
                         Brushes, title,
-                        action: viewAll == null ? null : () => Window.Navigator.Route(viewAll, VisitSource.App)))));
+                        viewAll: viewAll == null ? null : () => Window.Navigator.Route(viewAll, VisitSource.App)))));
             }
             for (int position = 0; position < section.Rows.Count; position++)
             {
@@ -335,7 +335,7 @@ public sealed class DashboardScreen : NoteScreenBase
         };
         var text = new StackPanel { Spacing = 2 };
         text.Children.Add(Ui.Text(card.Title, new TextStyle(15, FontWeights.Medium), Brushes[PaletteColor.Heading], 0));
-        text.Children.Add(Ui.Text(card.Body, new TextStyle(13), Brushes[PaletteColor.Muted], 0));
+        text.Children.Add(Ui.Text(card.Body, new TextStyle(13, FontWeights.Normal), Brushes[PaletteColor.Muted], 0));
         if (card.CtaLabel is { } label && card.CtaUrl is { } url)
         {
             FrameworkElement action;
@@ -430,7 +430,7 @@ public sealed class DashboardScreen : NoteScreenBase
         labels.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         labels.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         labels.Children.Add(Ui.Text(meter.Label, new TextStyle(12, FontWeights.Medium), Brushes[PaletteColor.Muted], 1));
-        var count = Ui.Text($"{meter.Used} / {meter.Limit}", new TextStyle(11), Brushes[PaletteColor.Muted], 1);
+        var count = Ui.Text($"{meter.Used} / {meter.Limit}", new TextStyle(11, FontWeights.Normal), Brushes[PaletteColor.Muted], 1);
         Grid.SetColumn(count, 1);
         labels.Children.Add(count);
 

@@ -60,7 +60,7 @@ public static class FolderReorderDialog
             // normal selection movement.
             if ((Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(
                     Windows.System.VirtualKey.Menu) &
-                 Windows.UI.Input.Core.CoreVirtualKeyStates.Down) == 0 ||
+                 Windows.UI.Core.CoreVirtualKeyStates.Down) == 0 ||
                 list.SelectedItem is not ListViewItem selected)
                 return;
             var index = list.Items.IndexOf(selected);

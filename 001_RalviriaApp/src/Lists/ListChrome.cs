@@ -73,6 +73,8 @@ public sealed class ListBrushes
 public static class Ui
 {
     public static readonly FontFamily IconFont = new("Segoe Fluent Icons, Segoe MDL2 Assets");
+    public static readonly Thickness NoThickness = new(0);
+    public static readonly CornerRadius NoCornerRadius = new(0);
 
     /// <summary>
     /// maxLines 0 means wrap with no limit. A value of 1 means no wrap plus an ellipsis. Larger
@@ -199,6 +201,20 @@ public static class Ui
             if (current == ancestor) return true;
         }
         return false;
+    }
+
+    /// <summary>
+    /// Walks down the visual tree from element, depth first, and returns the first T below it;
+    /// null when there is none or the tree is not built yet.
+    /// </summary>
+    public static T? FindDescendant<T>(DependencyObject element) where T : DependencyObject
+    {
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+        {
+            var child = VisualTreeHelper.GetChild(element, i);
+            if ((child as T ?? FindDescendant<T>(child)) is { } found) return found;
+        }
+        return null;
     }
 
     /// <summary>

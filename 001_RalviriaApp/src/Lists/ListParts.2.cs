@@ -152,7 +152,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
     {
         var theme = Brushes;
 
-        var title = Ui.Text(null, TextStyle.RowTitle, theme[PaletteColor.Ink], wrap: 2);
+        var title = Ui.Text(null, TextStyle.RowTitle, theme[PaletteColor.Ink], maxLines: 2);
         if (note.Favorited == true)
         {
             title.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run { Text = "★ ", Foreground = theme[PaletteColor.Star] });
@@ -168,7 +168,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
             ToolTipService.SetToolTip(mark, $"Last written by {note.Assistant}");
             age_.Children.Add(mark);
         }
-        age_.Children.Add(Ui.Text(age, TextStyle.RowMeta, theme[PaletteColor.Muted], wrap: 1));
+        age_.Children.Add(Ui.Text(age, TextStyle.RowMeta, theme[PaletteColor.Muted], maxLines: 1));
 
         var head = new Grid();
         head.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -191,7 +191,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
             // The plain text of the snippet replaces the summary for the accessible name and the
             // bare-row check.
             summary = string.Concat(parts.Select(part => part.Text));
-            var tagged = Ui.Text(null, TextStyle.RowSummary, theme[PaletteColor.Muted], wrap: 2);
+            var tagged = Ui.Text(null, TextStyle.RowSummary, theme[PaletteColor.Muted], maxLines: 2);
 
             foreach (var (text, struck) in parts)
             {
@@ -211,7 +211,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
         }
         else if (note.Summary is { } plain)
         {
-            copy.Children.Add(Ui.Text(plain, TextStyle.RowSummary, theme[PaletteColor.Muted], wrap: 2));
+            copy.Children.Add(Ui.Text(plain, TextStyle.RowSummary, theme[PaletteColor.Muted], maxLines: 2));
         }
 
         // Badges and the byline share one line; when the last piece is text
@@ -246,7 +246,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
 
         if (tail.Count > 0)
         {
-            var byline = Ui.Text(string.Join("  ·  ", tail), TextStyle.RowMeta, theme[PaletteColor.Muted], wrap: 1);
+            var byline = Ui.Text(string.Join("  ·  ", tail), TextStyle.RowMeta, theme[PaletteColor.Muted], maxLines: 1);
             byline.VerticalAlignment = VerticalAlignment.Center;
             pieces.Add(byline);
         }
@@ -293,7 +293,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
 
         if (month is { } heading)
         {
-            var heading_ = Ui.Text(null, TextStyle.SectionLabel, theme[PaletteColor.Muted], wrap: 1);
+            var heading_ = Ui.Text(null, TextStyle.SectionLabel, theme[PaletteColor.Muted], maxLines: 1);
             heading_.CharacterSpacing = 140;
             heading_.Margin = new Thickness(0, 14, 0, 8);
             heading_.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run { Text = heading.Label });

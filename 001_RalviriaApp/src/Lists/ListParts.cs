@@ -121,7 +121,7 @@ public static class ListParts
 
         content.Children.Add(row);
 
-        FrameworkElement button = PlainButton(content, () => window.Navigator.Route(folder.Url), brushes);
+        FrameworkElement button = PlainButton(content, () => window.Navigator.Route(folder.Url, VisitSource.ListSide), brushes);
         // The spoken name joins only the parts that exist, for example "Docs, Shared by Sam, 3
         // items". A missing description or owner leaves no empty item between the commas.
         AutomationProperties.SetName(
@@ -129,7 +129,7 @@ public static class ListParts
             string.Join(", ", new[] { folder.Name, folder.Description, folder.Owner is null ? null : $"Shared by {folder.Owner}", ListText.Counted(shown, label) }
                 .Where(part => part is not null)));
         // The context menu's Open does the same routing as a click on the row.
-        button.ContextFlyout = LinkMenu(window, folder.Url, folder.Name, () => window.Navigator.Route(folder.Url));
+        button.ContextFlyout = LinkMenu(window, folder.Url, folder.Name, () => window.Navigator.Route(folder.Url, VisitSource.ListSide));
         return button;
     }
 
@@ -252,7 +252,7 @@ public static class ListParts
         // An unknown or empty selection finds no match. FirstOrDefault then returns the default
         // tuple, whose first item is null, so the label falls back to "Recent" even though no menu
         // item is checked.
-        string label = Sorts.All.FirstOrDefault(sort => sort.Value == selected).Item1 ?? "Recent";
+        string label = Sorts.All.FirstOrDefault(sort => sort.Query == selected).Item1 ?? "Recent";
         MenuFlyout menu = new() { Placement = FlyoutPlacementMode.BottomEdgeAlignedRight };
         foreach ((string name, string value) in Sorts.All)
         {
@@ -354,7 +354,7 @@ public static class ListParts
             };
             ToolTipService.SetToolTip(link, $"Open {crumb.Name}");
             // crumb is declared inside the loop, so each link routes to its own folder.
-            link.Click += (_, _) => window.Navigator.Route(crumb.Url);
+            link.Click += (_, _) => window.Navigator.Route(crumb.Url, VisitSource.ListSide);
             row.Children.Add(link);
         }
 

@@ -217,7 +217,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
         var row = rows[index];
         Marked = AutoOpenMark.Remove(row.Note.Url);
         ApplyMarks();
-        Rows.Reveal(row);
+        Rows.Reveal(row, focus: Rows.HasFocus);
         OpenNote(row.Note);
     }
 
@@ -412,7 +412,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
         UpdateTicks();
         if (leaveFocus)
         {
-            Rows.FocusSomewhere();
+            Rows.FocusSomewhere(null);
         }
     }
 

@@ -219,8 +219,8 @@ public sealed class NotesListScreen : PagedNoteScreen
             // Rows are reused by note id between renders; the "n" prefix keeps note keys apart
             // from other row keys.
             var row = _rows.Get("n" + note.Id);
-            row.Update(note, Brushes, showFolder: !Route.IsOnePlace,
-                group: headings is null ? null : headings[index], now);
+            row.Update(note, Brushes, showLocation: !Route.IsOnePlace,
+                month: headings is null ? null : headings[index], now);
             entries.Add(RowEntry.ForNote("n" + note.Id, row));
         }
         _rows.End();
@@ -389,7 +389,7 @@ public sealed class NotesListScreen : PagedNoteScreen
                     && response.NewNoteUrl is { } create)
                 {
                     primary = ("New note",
-                        () => Window.Navigator.Route(create));
+                        () => Window.Navigator.Route(create, VisitSource.ListSide));
                 }
                 if (response.ImportUrl is { } import)
                 {
@@ -434,7 +434,7 @@ public sealed class NotesListScreen : PagedNoteScreen
     {
         void Go(string title, string glyph, string path) =>
             menu.Items.Add(ListParts.MenuItem(title, glyph,
-                () => Window.Navigator.Route(Services.Server.Resolve(path))));
+                () => Window.Navigator.Route(Services.Server.Resolve(path), VisitSource.ListSide)));
 
         switch (Route)
         {

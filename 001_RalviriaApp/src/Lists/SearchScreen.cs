@@ -59,7 +59,7 @@ public sealed class SearchScreen : PagedNoteScreen
         SetTop(_field);
 
         Render(rebuildHeader: true);
-        Load(initial: true);
+        Load(opening: true);
     }
 
     public override Uri? Url => _query.WebUrl(Services.Server);
@@ -144,14 +144,14 @@ public sealed class SearchScreen : PagedNoteScreen
             // Before the first load finishes there is no list to replace, so the query is applied
             // directly.
             State.ChangeQuery(query); // The screen's first load: the pagination the load makes stands.
-            Load(initial: false);
+            Load(opening: false);
             return;
         }
 
         var url = new ListRoute.Search(query).RequestUrl(Services.Server, State.Sort, 1, 1);
         // The query change is handed to Load as a callback rather than applied here, so State
         // changes together with the replacing load.
-        Load(initial: false, replaced: (url, () => State.ChangeQuery(query)));
+        Load(opening: false, pending: (url, () => State.ChangeQuery(query)));
     }
 
     private async void CountSearch()
@@ -206,7 +206,7 @@ public sealed class SearchScreen : PagedNoteScreen
         foreach (var note in State.Notes)
         {
             var row = _rows.Get("n" + note.Id);
-            row.Update(note, Brushes, subtitle: true, now: now);
+            row.Update(note, Brushes, showLocation: true, month: null, now: now);
             entries.Add(RowEntry.ForNote("n" + note.Id, row));
         }
 

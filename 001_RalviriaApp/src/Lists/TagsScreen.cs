@@ -10,7 +10,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Ralviria.App.Contracts;
 using Ralviria.App.Theme;
-using Ralviria.App.Windows;
 using Ralviria.Core.Api;
 using Ralviria.Core.Auth;
 using Ralviria.Core.Json;
@@ -345,12 +344,12 @@ public sealed partial class TagsScreen : INativeListScreen
         }
         inner.Children.Add(grid);
 
-        var button = ListParts.PlainButton(inner, () => _window.Navigator.Route(tag.Url), _brushes);
+        var button = ListParts.PlainButton(inner, () => _window.Navigator.Route(tag.Url, VisitSource.ListSide), _brushes);
         // Screen readers hear the name and counted notes rather than the "#" prefix and bare
         // number.
         Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(button, tag.Name + ", " + ListText.Counted(tag.NotesCount, "note"));
         // The context menu's open action routes the same way as clicking the row.
-        button.ContextFlyout = ListParts.LinkMenu(_window, tag.Url, "#" + tag.Name, () => _window.Navigator.Route(tag.Url));
+        button.ContextFlyout = ListParts.LinkMenu(_window, tag.Url, "#" + tag.Name, () => _window.Navigator.Route(tag.Url, VisitSource.ListSide));
         return button;
     }
 }

@@ -308,7 +308,7 @@ public sealed class AppCommands : IAppCommands
             var accelerator = new KeyboardAccelerator
             {
                 Key = (VirtualKey)chord.VirtualKey,
-                Modifiers = chord.Modifiers,
+                Modifiers = (VirtualKeyModifiers)chord.Modifiers,
             };
             // Computed once per accelerator, outside the handler, so each key press does no extra
             // comparison.

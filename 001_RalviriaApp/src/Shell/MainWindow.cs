@@ -329,7 +329,7 @@ public sealed class MainWindow : IAppWindow
         _sidebar.Refresh(notifyAccess: true);
         if (ListSide.Top is INativeListScreen list)
         {
-            list.Reload(animated: false);
+            list.Reload(false);
         }
     }
 
