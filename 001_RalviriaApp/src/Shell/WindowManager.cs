@@ -29,8 +29,14 @@ public sealed class WindowManager : IWindowManager
     /// <summary>Set when the foreground left the app's windows, so the next activation is a return.</summary>
     private bool _away;
 
+    /// <summary>GetAncestor's flag for the window that owns a dialog, or the window itself.</summary>
+    private const uint RootOwner = 3;
+
     [DllImport("user32.dll")]
     private static extern nint GetForegroundWindow();
+
+    [DllImport("user32.dll")]
+    private static extern nint GetAncestor(nint window, uint flags);
 
     public WindowManager(IAppServices services) => _services = services;
 
@@ -149,12 +155,13 @@ public sealed class WindowManager : IWindowManager
     }
 
     /// <summary>
-    /// The handle of the app's window in the foreground, or 0 when the foreground belongs to
-    /// something else. The share sheet is anchored to it.
+    /// The handle of the app's window in the foreground, or of the one that owns the dialog in the
+    /// foreground; 0 when the foreground belongs to something else. The share sheet is anchored
+    /// to it.
     /// </summary>
     public nint CurrentForegroundHandle()
     {
-        var foreground = GetForegroundWindow();
+        var foreground = GetAncestor(GetForegroundWindow(), RootOwner);
         return _windows.Any(window => !window.IsClosed && WindowNative.GetWindowHandle(window.Window) == foreground) ? foreground : 0;
     }
 
