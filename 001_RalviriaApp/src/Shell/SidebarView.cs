@@ -1,10 +1,8 @@
-using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
-using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.ApplicationModel.DataTransfer;
 using Ralviria.App.Contracts;
@@ -286,7 +284,6 @@ public sealed class SidebarView : ISidebar
 
         var button = ListParts.PlainButton(content, () => Open(row), brushes);
         button.CornerRadius = new CornerRadius(6);
-        button.Tag = row;
         var name = count is { } n ? $"{row.Title}, {ListText.Counted(n, row.CountNoun ?? "note")}" : row.Title;
         AutomationProperties.SetName(button, dot && row.Detail is null ? name + ", needs attention" : name);
         if (row.Detail is { } detail)
@@ -296,7 +293,6 @@ public sealed class SidebarView : ISidebar
         }
         if (row.HasChildren)
         {
-            AutomationProperties.SetLevel(button, row.Level + 1);
             // Right opens a folder's subfolders and Left closes them, as in a tree.
             button.KeyDown += (_, args) =>
             {
