@@ -166,7 +166,7 @@ public sealed class DashboardScreen : NoteScreenBase
         catch (Exception e)
         {
             // a cancelled request (sign-out) is no failure
-            if (cancel.IsCancellationRequested || IsDisposed || Failures.Classify(e) == FailureKind.Unreachable)
+            if (cancel.IsCancellationRequested || IsDisposed || Failures.Classify(e) == FailureKind.Aborted)
             {
                 return;
             }
