@@ -1,4 +1,6 @@
+using System.Text.Json;
 using Ralviria.Core.Diagnostics;
+using Ralviria.Core.Json;
 using Ralviria.Core.Routing;
 
 namespace Ralviria.Core.Tests;
@@ -117,5 +119,27 @@ public class CoreTests
         Assert.Equal("%USERPROFILE%\\.nuget\\Ralviria.Core.dll", ReportScrubber.ModulePath("C:\\Users\\alice\\.nuget\\Ralviria.Core.dll", "alice"));
         Assert.Equal("Ed wrote", ReportScrubber.Text("Ed wrote", "Ed"));
         Assert.Null(ReportScrubber.Text(null));
+    }
+
+    [Fact]
+    public void A_list_answer_is_read_from_snake_case_json_with_numbers_as_strings()
+    {
+        const string json = """
+            {"title": "Inbox", "new_note_url": "https://ralviria.com/notes/new", "sort": "recent", "page": "2", "has_more": true,
+             "total": null, "csrf_token": "t", "unknown": [1],
+             "banner": {"text": "Export ready", "state": "ready", "url": "https://ralviria.com/exports",
+                        "download_url": "https://ralviria.com/exports/4/download"},
+             "notes": [{"id": "12", "title": "Tea", "url": "https://ralviria.com/notes/12", "updated_at": "2024-02-10T12:00:00Z",
+                        "team_id": 3, "container_id": null, "tags": ["a"], "filable": true, "snippet": "**tea**"}]}
+            """;
+
+        var page = JsonSerializer.Deserialize(json, NativeJsonContext.Default.NativeListResponse)!;
+
+        Assert.Equal((2, true, null, "t", "https://ralviria.com/notes/new"), (page.Page, page.HasMore, page.Total, page.CsrfToken, page.NewNoteUrl?.AbsoluteUri));
+        Assert.Equal(("https://ralviria.com/exports/4/download", true), (page.Banner!.ClickUrl!.AbsoluteUri, page.Banner.IsReady));
+        var note = page.Notes.Single();
+        Assert.Equal((12L, "Tea", 3L, null, true, NativeJson.Blank), (note.Id, note.Title, note.TeamId, note.ContainerId, note.Filable, note.LinkUrl));
+        Assert.Equal(["a"], note.Tags);
+        Assert.Empty(page.Children);
     }
 }
