@@ -264,7 +264,7 @@ public class ListTests
     }
 
     [Fact]
-    public void An_empty_dashboard_still_offers_the_first_folder_and_the_first_note()
+    public void An_empty_dashboard_still_offers_the_first_folder_and_the_first_note_with_their_glyphs()
     {
         var sections = DashboardSections.Build(new NativeDashboardResponse(), Server, sidebarShowsFolders: true);
 
@@ -273,6 +273,8 @@ public class ListTests
         var note = Assert.IsType<DashboardRow.Empty>(sections[1].Rows.Single()).State;
         Assert.Equal("https://ralviria.com/containers/new", folder.ActionUrl!.AbsoluteUri);
         Assert.Equal((null, "https://ralviria.com/notes/new"), (sections[1].Title, note.ActionUrl!.AbsoluteUri));
+        Assert.Equal((SymbolGlyphs.Folder, SymbolGlyphs.Document), (SymbolGlyphs.ForSymbol(folder.Symbol), SymbolGlyphs.ForSymbol(note.Symbol)));
+        Assert.Equal((SymbolGlyphs.Sparkle, null, SymbolGlyphs.NewFolder), (SymbolGlyphs.ForSymbol("Folder"), SymbolGlyphs.ForToken("folder"), SymbolGlyphs.ForToken("new-folder")));
     }
 
     [Fact]
