@@ -26,6 +26,14 @@ public class CommandTests
     }
 
     [Fact]
+    public void No_two_app_commands_share_a_chord()
+    {
+        var chords = Shortcuts.Accelerators.Select(entry => (entry.Chord.Modifiers, entry.Chord.VirtualKey)).ToList();
+
+        Assert.Equal(chords.Count, chords.Distinct().Count());
+    }
+
+    [Fact]
     public void Every_menu_entry_has_a_title_and_the_menus_come_in_order()
     {
         Assert.Equal(["File", "Edit", "View", "Note", "Help"], Shortcuts.MenuBar.Select(menu => menu.Title));
