@@ -1,0 +1,52 @@
+// The page's side of the app's keys, edits and focus.
+(function () {
+  var shell = window.__ralviriaShell;
+  if (!shell) return;
+  var config = shell.config, edited = false;
+
+  function editing() {
+    var element = document.activeElement;
+    return !!element && (element.isContentEditable || /^(INPUT|TEXTAREA|SELECT)$/.test(element.tagName));
+  }
+
+  function matches(key, event) {
+    return key.key === event.keyCode && key.ctrl === event.ctrlKey && key.shift === event.shiftKey && key.alt === event.altKey;
+  }
+
+  // The app's chords go to the app, but for those a focused field keeps for its editing; Save goes
+  // to the page's form through the app.
+  addEventListener("keydown", function (event) {
+    if (matches(config.save, event)) {
+      event.preventDefault();
+      shell.post({ type: "save" });
+      return;
+    }
+    var key = config.pageKeys.filter(function (candidate) { return matches(candidate, event); })[0];
+    if (!key || (key.kept && editing())) return;
+    event.preventDefault();
+    shell.post({ type: "key", key: key.key, ctrl: key.ctrl, shift: key.shift, alt: key.alt });
+  }, true);
+
+  // An Escape the page left alone is the app's.
+  addEventListener("keydown", function (event) {
+    if (event.key === "Escape" && !event.defaultPrevented) shell.post({ type: "escape" });
+  });
+
+  // The first edit since the page was shown or saved tells the app there may be unsaved work.
+  addEventListener("input", function () {
+    if (edited) return;
+    edited = true;
+    shell.post({ type: "edited" });
+  }, true);
+  addEventListener("submit", function () { edited = false; }, true);
+  addEventListener("turbo:load", function () { edited = false; });
+
+  shell.hooks = {
+    isDirty: function () { return edited; },
+    focusFirstField: function () {
+      var field = document.querySelector("[autofocus], textarea, input:not([type=hidden]), [contenteditable=true]");
+      if (field) field.focus();
+    },
+    edit: function (command) { return document.execCommand(command); }
+  };
+})();
