@@ -859,7 +859,7 @@ public sealed class MainWindow : IAppWindow
             Modals.Dismiss();
         }
         var signIn = Services.WebPages.CreatePage(Services.Server.LaunchUri, WebPageRole.SignIn, this);
-        _listSide.Show(signIn, WebPresentation.Replacing, goBack: false);
+        _listSide.Show(signIn, WebPresentation.Replacing, animated: false);
         LayOutColumns();
         _commands.NotifyCanExecuteChanged();
     }
@@ -896,7 +896,7 @@ public sealed class MainWindow : IAppWindow
             var placed = sidePage ?? server.OwnUrl(_restoring?.OpenNote) ?? server.Resolve("dashboard");
             var noteAddress = AutoOpenMark.Remove(placed);
             var note = Services.WebPages.CreatePage(noteAddress, WebPageRole.NoteWindow, this);
-            _listSide.Show(note, WebPresentation.Replacing, goBack: false);
+            _listSide.Show(note, WebPresentation.Replacing, animated: false);
             _commands.NotifyCanExecuteChanged();
             return;
         }

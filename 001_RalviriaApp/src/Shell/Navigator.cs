@@ -200,7 +200,7 @@ public sealed class Navigator : INavigator
         var screenObj = Services.ListScreens.Create(decision.List!, url, _window);
         // Sidebar and initial visits replace the stack instead of pushing onto it, and an initial
         // visit never animates.
-        var presentation = source is VisitSource.Sidebar or VisitSource.Initial ? WebPresentation.Replace : WebPresentation.Default;
+        var presentation = source is VisitSource.Sidebar or VisitSource.Initial ? WebPresentation.Root : WebPresentation.Default;
         _window.ListSide.Show(screenObj, presentation, options.Animated && source != VisitSource.Initial);
         // A newly created list also gets the flash, so a form's message shows whether the list was
         // reused or not.
@@ -221,11 +221,11 @@ public sealed class Navigator : INavigator
             return;
         }
 
-        // Signed-out windows show the welcome page; a note window with no screens yet starts at
-        // the inbox.
-        var role = !_window.IsSignedIn ? WebPageRole.Welcome :
-            _window.IsNoteWindow && _window.ListSide.Screens.Count == 0 ? WebPageRole.Inbox :
-            WebPageRole.Default;
+        // Signed-out windows show sign-in pages; a note window with no screens yet gets its own
+        // page.
+        var role = !_window.IsSignedIn ? WebPageRole.SignIn :
+            _window.IsNoteWindow && _window.ListSide.Screens.Count == 0 ? WebPageRole.NoteWindow :
+            WebPageRole.ListSide;
         var screenObj = Services.WebPages.CreatePage(url, role, _window, options);
         _window.ListSide.Show(screenObj, decision.Presentation, options.Animated);
     }

@@ -9,6 +9,7 @@ using Microsoft.UI.Xaml.Input;
 using System.Runtime.InteropServices;
 using Windows.Graphics;
 using Windows.System;
+using DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue;
 
 namespace Ralviria.App.Web;
 public sealed class ModalPresenter : IModalPresenter
