@@ -30,10 +30,21 @@ public static class Pages
             var nav = session is { SignedIn: true }
                 ? "<nav><a href=\"/dashboard\">Dashboard</a> · <a href=\"/notes/inbox\">Inbox</a> · <a href=\"/containers\">Folders</a> · <a href=\"/tags\">Tags</a> · <a href=\"/notes/search\">Search</a> · <a href=\"/settings\">Settings</a></nav>"
                 : "";
+            // The page's side of the app's bridge, as a page's bridge library speaks it: once the
+            // app's adapter joins, every page tells it (auth/connect) whether someone is signed in.
+            var auth = $$"""
+                <script>
+                window.HotwireNative = { web: { receive: function () {}, setAdapter: function (adapter) {
+                  if (adapter.supportsComponent("auth")) adapter.receive({ id: "1", component: "auth", event: "connect",
+                    data: { authenticated: {{(session is { SignedIn: true } ? "true" : "false")}}, location: location.href } });
+                } } };
+                document.dispatchEvent(new Event("web-bridge:ready"));
+                </script>
+                """;
             return Results.Content($"""
                 <!DOCTYPE html>
                 <html lang="en"><head><meta charset="utf-8"><title>{E(title)} · Ralviria (stand-in)</title>{flash}{meta}</head>
-                <body>{nav}<h1>{E(title)}</h1>{body}</body></html>
+                <body>{nav}<h1>{E(title)}</h1>{body}{auth}</body></html>
                 """, "text/html; charset=utf-8", statusCode: status);
         }
 
@@ -69,15 +80,16 @@ public static class Pages
         app.MapGet("/session/new", (HttpContext context) =>
         {
             var session = SessionOf(context) ?? StandInServer.StartSession(context, store);
+            if (session.SignedIn)
+            {
+                return Results.Redirect("/dashboard");
+            }
             return Page(context, "Sign in", $"""
                 <p>This is the stand-in server. Sign in as {E(Store.Email)} with the password “{E(Store.Password)}”.</p>
                 <form method="post" action="/session"><input type="hidden" name="authenticity_token" value="{session.Csrf}">
                 <label>Email <input name="email" type="email" value="{E(Store.Email)}"></label>
                 <label>Password <input name="password" type="password"></label><button>Sign in</button></form>
                 <p><a href="/native_oauth/start?platform=windows">Sign in with the stand-in provider</a></p>
-                <script>
-                // Announcing the sign-in to the app through its bridge adapter goes here.
-                </script>
                 """);
         });
         app.MapPost("/session", async (HttpContext context) =>
