@@ -30,6 +30,10 @@ public static class WebScripts
     public const string Reload = "(function(){var s=window.__ralviriaShell; if(s&&s.turbo){s.turbo.reload();return true} return false})();";
     public const string IsDirty = "(function(){var s=window.__ralviriaShell; return !!(s&&s.hooks&&s.hooks.isDirty())})();";
     public const string FocusFirstField = "(function(){var s=window.__ralviriaShell; if(s&&s.hooks) s.hooks.focusFirstField()})();";
+    /// <summary>Lets go the form post the page's hooks held for the app.</summary>
+    public const string Submit = "(function(){var s=window.__ralviriaShell; if(s&&s.hooks) s.hooks.submit()})();";
+    /// <summary>The page as served, for a form's reply routed on.</summary>
+    public const string Document = "document.documentElement.outerHTML;";
     /// <summary>
     /// Resolved against the page's own address, so a relative meta content becomes an absolute URL;
     /// null when the meta tag or its content is missing.

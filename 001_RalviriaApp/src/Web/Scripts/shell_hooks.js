@@ -41,12 +41,34 @@
   addEventListener("submit", function () { edited = false; }, true);
   addEventListener("turbo:load", function () { edited = false; });
 
+  // A form the browser would post itself, Turbo not taking it, is held until the app has heard of
+  // it, so the app can route its reply as a form's reply.
+  var held = null;
+  addEventListener("submit", function (event) {
+    var form = event.target, submitter = event.submitter;
+    if (event.defaultPrevented || String(form.method).toLowerCase() !== "post") return;
+    event.preventDefault();
+    if (submitter && submitter.name) {
+      var input = document.createElement("input");
+      input.type = "hidden";
+      input.name = submitter.name;
+      input.value = submitter.value;
+      form.appendChild(input);
+    }
+    held = form;
+    shell.post({ type: "submit" });
+  });
+
   shell.hooks = {
     isDirty: function () { return edited; },
     focusFirstField: function () {
       var field = document.querySelector("[autofocus], textarea, input:not([type=hidden]), [contenteditable=true]");
       if (field) field.focus();
     },
-    edit: function (command) { return document.execCommand(command); }
+    edit: function (command) { return document.execCommand(command); },
+    submit: function () {
+      if (held) HTMLFormElement.prototype.submit.call(held);
+      held = null;
+    }
   };
 })();
