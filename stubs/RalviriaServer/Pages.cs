@@ -183,7 +183,13 @@ public static class Pages
         Get("/teams/{team:long}", context => Page(context, Store.TeamName,
             Folders(store.ChildrenOf(null, Store.TeamId)) + Notes(store.Notes.Where(n => n.Active && n.TeamId == Store.TeamId)), $"/teams/{Store.TeamId}/notes/new"));
 
-        Get("/containers", context => Page(context, "Folders", Folders(store.ChildrenOf(null, null)) + "<h2>Shared with you</h2>" + Folders(store.Shared)));
+        Get("/containers", context => Page(context, "Folders", Folders(store.ChildrenOf(null, null)) + "<h2>Shared with you</h2>" + Folders(store.Shared)
+            + Form(context, "/exports", "", "Export all notes")));
+        Post("/exports", (_, _, _) =>
+        {
+            store.ExportStarted = DateTimeOffset.UtcNow;
+            return "/containers";
+        }, "Export started.");
         Get("/containers/archived", context => Page(context, "Archived folders", "<p>No archived folders.</p>"));
         Get("/containers/new", context => Page(context, "New folder", Form(context, "/containers",
             $"<input type=\"hidden\" name=\"parent_id\" value=\"{E(context.Request.Query["parent_id"])}\"><label>Name <input name=\"name\"></label><label>Emoji <input name=\"emoji\"></label>", "Create folder")));
@@ -223,6 +229,7 @@ public static class Pages
             ? Page(context, "#" + tag.Name, Notes(store.Notes.Where(n => n.Active && n.Tags.Contains(tag.Name))))
             : Page(context, "Not found", "<p>That tag doesn't exist.</p>", status: 404));
 
+        Get("/email-addresses", context => Page(context, "Email addresses", "<p>Forward email to <b>ada+capture@example.com</b> and it lands in your Inbox.</p>"));
         Get("/settings", context => Page(context, "Settings",
             $"<p>Signed in as {E(Store.UserName)} ({E(Store.Email)}).</p>" + Form(context, "/session/sign_out", "", "Sign out")));
         Get("/ai/instructions", context => Page(context, "AI instructions", $"<p>{E(store.Instructions)}</p><p><a href=\"/ai/instructions/edit\">Edit</a></p>"));

@@ -45,10 +45,6 @@ public static class StandInServer
                         await Error(422, "This page is out of date. Reload it and try again.").ExecuteAsync(context);
                         return;
                     }
-                    if (context.Request.Headers[NativeApi.PageViewHeader] == "1")
-                    {
-                        store.PageViews++;
-                    }
                 }
                 await next();
             }
@@ -104,7 +100,7 @@ public static class StandInServer
             CsrfToken = Csrf(context),
             Card = store.Dismissed.Contains("capture") ? null : new NativeNudgeCard
             {
-                Key = "capture", Title = "Capture by email", Symbol = "mail",
+                Key = "capture", Title = "Capture by email", Symbol = "tray",
                 Body = "Forward an email to your capture address and it lands in your Inbox.",
                 CtaLabel = "Show my address", CtaUrl = store.Url("notes/capture"), DismissPath = "/native/nudges/capture/dismiss",
             },
@@ -157,6 +153,7 @@ public static class StandInServer
             Title = "Folders", NewNoteUrl = store.Url("notes/new"),
             Children = [.. store.ChildrenOf(null, null).Select(store.Row)],
             Shared = [.. store.Shared.Select(store.Row)],
+            Export = store.Export(),
         }, []));
         app.MapGet("/native/folders/{id:long}", (HttpContext context, long id) =>
         {
@@ -180,7 +177,7 @@ public static class StandInServer
                     Description = folder.Description, Crumbs = crumbs, Shared = !own, CanShare = own, LinkUrl = link,
                     Instructions = new NativeInstructions
                     {
-                        Layers = [new NativeInstructionLayer { Label = "Everywhere", Body = store.Instructions, Current = true, EditUrl = store.Url("ai/instructions/edit") }],
+                        Layers = [new NativeInstructionLayer { Label = "Everywhere", Body = store.Instructions, EditUrl = store.Url("ai/instructions/edit") }],
                         EditUrl = store.Url($"containers/{id}/edit#llm-instructions"),
                     },
                     Actions = own
@@ -204,11 +201,6 @@ public static class StandInServer
             var query = context.Request.Query;
             var text = query["q"].ToString().Trim();
             var scope = query["scope"].ToString() is "titles" or "archived" ? query["scope"].ToString() : "all";
-            // Typing asks with the preview header; only a settled search counts.
-            if (text.Length > 0 && context.Request.Headers["X-Search-Preview"] != "1")
-            {
-                store.SearchesCounted++;
-            }
             var pool = scope == "archived" ? store.Notes.Where(n => n.Archived && !n.Deleted) : store.Notes.Where(n => n.Active);
             var found = text.Length == 0 ? [] : pool.Where(n => n.Title.Contains(text, StringComparison.OrdinalIgnoreCase)
                 || (scope != "titles" && n.Body.Contains(text, StringComparison.OrdinalIgnoreCase)));

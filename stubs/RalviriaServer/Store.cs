@@ -55,8 +55,8 @@ public sealed class Store
     public Dictionary<string, string> Handoffs { get; } = [];
     public HashSet<string> Dismissed { get; } = [];
     public string Instructions { get; set; } = "Keep summaries to one line.";
-    public int SearchesCounted { get; set; }
-    public int PageViews { get; set; }
+    /// <summary>When the export of all notes was asked for; null before.</summary>
+    public DateTimeOffset? ExportStarted { get; set; }
     /// <summary>The address this request came to; answers carry absolute links under it.</summary>
     public Uri Root { get; set; } = new("http://127.0.0.1/");
     private long _next = 100;
@@ -135,8 +135,15 @@ public sealed class Store
         Location = note.FolderId is { } id ? FolderById(id)?.Name : "Inbox",
         Author = UserName,
         Tags = note.Tags,
-        Filable = note.Active,
+        // A team's notes are filed through the team's own bulk writes, not from a list's selection.
+        Filable = note.Active && note.TeamId is null,
     };
+
+    /// <summary>The Folders list's export banner: running for five seconds after it was asked for, then ready.</summary>
+    public NativeBanner? Export() => ExportStarted is not { } started ? null
+        : DateTimeOffset.UtcNow - started < TimeSpan.FromSeconds(5)
+            ? new NativeBanner { Text = "Exporting your notes…", State = "pending" }
+            : new NativeBanner { Text = "Your export is ready.", State = "ready", DownloadUrl = Url("exports/1/download") };
 
     public NativeFolderRow Row(Folder folder) => new()
     {

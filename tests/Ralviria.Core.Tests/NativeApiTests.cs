@@ -104,6 +104,47 @@ public sealed class NativeApiTests(NativeApiServer stand) : IClassFixture<Native
     }
 
     [Fact]
+    public async Task The_dashboards_nudge_is_dismissed_at_the_path_its_card_names()
+    {
+        var api = await stand.ApiAsync();
+        var url = new ListRoute.Dashboard().RequestUrl(stand.Server);
+        var dashboard = await api.GetAsync(url, NativeJsonContext.Default.NativeDashboardResponse);
+
+        await api.DismissNudgeAsync(dashboard.Card!.DismissPath!, dashboard.CsrfToken!);
+
+        Assert.Null((await api.GetAsync(url, NativeJsonContext.Default.NativeDashboardResponse)).Card);
+    }
+
+    [Fact]
+    public async Task A_folders_own_write_action_runs_at_its_url_with_its_method()
+    {
+        var api = await stand.ApiAsync();
+        var organized = 0;
+        api.FoldersOrganized += (_, _) => organized++;
+        var recipes = await stand.ListAsync(api, new ListRoute.Folder(5));
+
+        var reply = await api.RunFolderActionAsync(recipes.Folder!.Actions!.Single(a => a.IsWrite), recipes.CsrfToken);
+
+        Assert.Contains("Recipes", reply.Notice);
+        Assert.Equal(1, organized);
+        Assert.Equal(404, (await Assert.ThrowsAsync<NativeApiException>(() => stand.ListAsync(api, new ListRoute.Folder(5)))).Status);
+        Assert.Contains(recipes.Notes[0].Id, Ids(await stand.ListAsync(api, new ListRoute.Inbox())));
+    }
+
+    [Fact]
+    public async Task A_new_tag_is_made_with_the_tags_token_and_opens_as_its_list()
+    {
+        var api = await stand.ApiAsync();
+        var tags = await api.GetAsync(new ListRoute.Tags().RequestUrl(stand.Server), NativeJsonContext.Default.NativeTagsResponse);
+
+        var created = await api.CreateTagAsync("letters", tags.CsrfToken!);
+
+        var route = Assert.IsType<ListRoute.Tag>(ListRoute.FromUrl(created.Url));
+        Assert.Equal(created.Id, route.Id);
+        Assert.Equal("#letters", (await stand.ListAsync(api, route)).Title);
+    }
+
+    [Fact]
     public async Task Archive_then_undo_brings_the_note_back()
     {
         var api = await stand.ApiAsync();
@@ -145,7 +186,9 @@ public sealed class NativeApiTests(NativeApiServer stand) : IClassFixture<Native
         var overview = engine.Notes.Single(n => n.Title == "Engine overview").Id;
         long[] ids = [overview];
 
-        var answer = await api.BulkAsync(BulkAction.Move(4), ids, engine.CsrfToken, null);
+        // The folder is chosen from the options the move picker shows.
+        var options = await api.GetAsync(NativeEndpoints.FolderOptions(stand.Server, null), NativeJsonContext.Default.NativeFolderOptionsResponse);
+        var answer = await api.BulkAsync(BulkAction.Move(options.Folders.Single(f => f.Name == "Reading").Id), ids, engine.CsrfToken, null);
         Assert.Contains(overview, Ids(await stand.ListAsync(api, new ListRoute.Folder(4))));
         Assert.Equal(["Letter to Babbage", "Mill and store"], answer.Referrers.Select(r => r.Title).Order());
 
