@@ -53,7 +53,6 @@ public sealed class Downloads : IDownloads
             {
                 // A drive without alternate streams (FAT, some shares) keeps the file unmarked.
             }
-            window.Toasts.Show($"Saved {Path.GetFileName(path)}.");
         }
         catch (Exception error) when (error is HttpRequestException or TaskCanceledException or IOException
             or UnauthorizedAccessException or CookieException or COMException)

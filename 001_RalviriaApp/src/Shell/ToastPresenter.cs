@@ -11,13 +11,11 @@ namespace Ralviria.App.Shell;
 
 /// <summary>
 /// A window's non-modal messages: toasts stacked at the bottom of the content row, over the
-/// columns, each with up to two buttons and a close button. A plain Info toast goes by itself
-/// after a few seconds; one with buttons, or an Alert, stays longer. Follows the theme.
+/// columns, each with up to two buttons. A plain Info toast goes by itself after a few seconds;
+/// one with buttons, or an Alert, stays longer. Follows the theme.
 /// </summary>
 public sealed class ToastPresenter : IToastPresenter
 {
-    /// <summary>Older toasts give way once this many are up.</summary>
-    private const int MaxShown = 3;
     private static readonly TimeSpan PlainFor = TimeSpan.FromSeconds(5);
     private static readonly TimeSpan LongFor = TimeSpan.FromSeconds(10);
 
@@ -94,10 +92,6 @@ public sealed class ToastPresenter : IToastPresenter
             };
             buttons.Add(button);
         }
-        var close = new Button { Content = new FontIcon { Glyph = "\uE711", FontSize = 12 } };
-        AutomationProperties.SetName(close, "Dismiss");
-        close.Click += (_, _) => Remove(toast);
-        buttons.Add(close);
         foreach (var button in buttons)
         {
             button.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
@@ -121,10 +115,6 @@ public sealed class ToastPresenter : IToastPresenter
         Paint();
         _painters[toast] = Paint;
         _stack.Children.Add(toast);
-        while (_stack.Children.Count > MaxShown && _stack.Children[0] is Border oldest)
-        {
-            Remove(oldest);
-        }
 
         var timer = _stack.DispatcherQueue.CreateTimer();
         timer.Interval = alert || action is not null ? LongFor : PlainFor;
