@@ -98,10 +98,7 @@ public sealed class WindowManager : IWindowManager
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
-            var temp = path + ".tmp";
-            // A side file moved over the target, so a crash mid-write leaves the old file whole.
-            File.WriteAllText(temp, set.ToJson());
-            File.Move(temp, path, overwrite: true);
+            File.WriteAllText(path, set.ToJson());
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
