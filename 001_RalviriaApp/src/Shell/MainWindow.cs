@@ -902,6 +902,8 @@ public sealed class MainWindow : IAppWindow
         }
         var dashboard = server.Resolve("dashboard");
         var destination = AuthLanding.Destination(sidePage, location, dashboard, server);
+        // The sign-in pages go first, so the dashboard is the root the landing stacks on.
+        foreach (var screen in _listSide.Screens.ToList()) _listSide.Remove(screen);
         // The dashboard is put under a link that lands elsewhere, so Back from that leads to it
         // (ADR-0026).
         Navigator.Route(dashboard, VisitSource.SignIn, new VisitOptions { Animated = false });
