@@ -95,7 +95,7 @@ public static class Palette
 public static class Fonts
 {
     // Each source names the family the font file declares after the '#'.
-    private const string Family = "DM Sans 9pt";
+    private const string Family = "DM Sans";
     /// <summary>
     /// The text after '#' must match the family name inside the font file, or WinUI falls back to a
     /// system font without reporting an error.
