@@ -227,7 +227,7 @@ public sealed class WebSession : IWebSession
         }
     }
 
-    /// <summary>Claims <c>ralviria://callback?</c> addresses: a timely one completes the pending
+    /// <summary>Claims <c>ralviria://oauth?</c> addresses: a timely one completes the pending
     /// sign-in in its window, an untimely one is answered with a toast.</summary>
     public bool HandleCallback(Uri url)
     {
