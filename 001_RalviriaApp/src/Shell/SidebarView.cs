@@ -307,7 +307,7 @@ public sealed class SidebarView : ISidebar
         // Every row is asked on a drag; the tree decides which can take the notes.
         button.AllowDrop = true;
         button.DragOver += (_, args) => DragOver(row, args);
-        button.Drop += async (_, args) => await DropAsync(row, args);
+        button.Drop += (_, args) => _ = DropAsync(row, args);
         if (Menu(row) is { } menu)
         {
             button.ContextFlyout = menu;
