@@ -671,8 +671,6 @@ public sealed class MainWindow : IAppWindow
             presenter.PreferredMinimumHeight = (int)(520 * scale);
         }
         Place(cascadeFrom);
-        // A close from the title bar asks the window's pages before unsaved work is lost.
-        Web.UnsavedChanges.For(this);
         if (_restoring is { SidebarVisible: false })
         {
             _sidebar.IsVisible = false;
