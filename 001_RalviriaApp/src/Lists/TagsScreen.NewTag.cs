@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Microsoft.UI.Xaml.Controls;
+using Ralviria.App.Web;
 using Ralviria.Core.Routing;
 
 namespace Ralviria.App.Lists;
@@ -14,24 +14,9 @@ public sealed partial class TagsScreen
     /// </summary>
     private async Task AskForNewTagAsync()
     {
-        if (_window.XamlRoot == null || _response?.CsrfToken is not { Length: > 0 } token)
-        {
-            return;
-        }
-        var name = new TextBox { PlaceholderText = "Tag name" };
-        var dialog = new ContentDialog
-        {
-            XamlRoot = _window.XamlRoot,
-            RequestedTheme = _services.Theme.Current,
-            Title = "New tag",
-            Content = name,
-            PrimaryButtonText = "Create",
-            CloseButtonText = "Cancel",
-            DefaultButton = ContentDialogButton.Primary,
-            IsPrimaryButtonEnabled = false,
-        };
-        name.TextChanged += (_, _) => dialog.IsPrimaryButtonEnabled = name.Text.Trim().Length > 0;
-        if (await Ui.ShowAsync(dialog) != ContentDialogResult.Primary || name.Text.Trim() is not { Length: > 0 } chosen)
+        if (_response?.CsrfToken is not { Length: > 0 } token
+            || await Dialogs.PromptAsync(_window.XamlRoot, "Name the new tag.", "") is not { } text
+            || text.Trim() is not { Length: > 0 } chosen)
         {
             return;
         }
