@@ -38,10 +38,6 @@ public static class ProtocolRegistration
             using var root = Registry.CurrentUser.CreateSubKey(ClassKey);
             root.SetValue("", "URL:Ralviria");
             root.SetValue("URL Protocol", "");
-            using (var icon = root.CreateSubKey("DefaultIcon"))
-            {
-                icon.SetValue("", $"\"{exe}\",0");
-            }
             using var command = Registry.CurrentUser.CreateSubKey(CommandKey);
             command.SetValue("", $"\"{exe}\" \"%1\"");
         }
