@@ -45,14 +45,7 @@ public sealed class Downloads : IDownloads
             {
                 await response.Content.CopyToAsync(file);
             }
-            try
-            {
-                File.WriteAllText(path + MarkOfTheWeb.StreamSuffix, MarkOfTheWeb.Content(_services.Server));
-            }
-            catch (IOException)
-            {
-                // A drive without alternate streams (FAT, some shares) keeps the file unmarked.
-            }
+            File.WriteAllText(path + MarkOfTheWeb.StreamSuffix, MarkOfTheWeb.Content(_services.Server));
         }
         catch (Exception error) when (error is HttpRequestException or TaskCanceledException or IOException
             or UnauthorizedAccessException or CookieException or COMException)
