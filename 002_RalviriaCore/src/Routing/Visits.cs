@@ -54,10 +54,7 @@ namespace Ralviria.Core.Routing
 
         public bool RefreshOnReturn { get; init; }
     }
-}
 
-namespace Ralviria.Core.Routing
-{
     /// What a visit does: show a native list, the note pane, a web page or a modal, or leave the app.
     public enum RouteKind
     {
