@@ -25,18 +25,14 @@ public sealed class NativeListCache(string folder)
     /// <summary>Keeps the answer for the URL. A cache that can't be written is no failure of the load.</summary>
     public async Task WriteAsync(Uri url, byte[] answer, CancellationToken cancellationToken = default)
     {
-        var path = PathFor(url);
-        // Written beside and moved over, so a reader never sees half an answer.
-        var temp = $"{path}.{Guid.NewGuid():N}.tmp";
         try
         {
             Directory.CreateDirectory(folder);
-            await File.WriteAllBytesAsync(temp, answer, cancellationToken).ConfigureAwait(false);
-            File.Move(temp, path, overwrite: true);
+            await File.WriteAllBytesAsync(PathFor(url), answer, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            if (File.Exists(temp)) File.Delete(temp);
+            // The next load writes it again; a half-written answer reads as none (CachedAsync).
         }
     }
 
