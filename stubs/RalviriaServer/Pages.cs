@@ -241,13 +241,10 @@ public static class Pages
             return "/ai/instructions";
         }, "Instructions saved.");
         Get("/graph", context => Page(context, "Graph", $"<p>{store.Notes.Count(n => n.Active)} notes, {store.Folders.Count} folders.</p>"));
-        Get("/admin", context => Page(context, "Admin", "<p>Only administrators see this page.</p>", status: 403));
-        Get("/resume_historical_location", context => Page(context, "Back", "<p><a href=\"/dashboard\">Back to the dashboard</a></p>"));
         Get("/exports/{id:long}/download", context => Results.File(
             System.Text.Encoding.UTF8.GetBytes(string.Join("\n\n", store.Notes.Where(n => n.Active).Select(n => $"# {n.Title}\n{n.Body}"))),
             "text/markdown", "ralviria-export.md"));
         app.MapGet("/docs/windows-app", (HttpContext context) => Page(context, "The Windows app",
             "<p>Ralviria for Windows shows your lists natively and everything else as the web pages it knows.</p>"));
-        app.MapGet("/", () => Results.Redirect("/dashboard"));
     }
 }

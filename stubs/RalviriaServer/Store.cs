@@ -99,7 +99,6 @@ public sealed class Store
         Add("Monday meeting", "Agenda: gears, budget, the Turin trip.", folder: 7, team: TeamId, tags: "todo");
         Add("Team inbox item", "Someone should sort this.", team: TeamId);
         store.Notes[0].Archived = true;
-        store._next = 100;
         return store;
     }
 
