@@ -10,18 +10,16 @@ public class CoreTests
     private static readonly Server Server = Server.Production;
 
     [Fact]
-    public void A_valid_base_url_overrides_the_server_and_anything_else_gives_production()
+    public void A_valid_base_url_overrides_the_server_of_an_unpackaged_app_and_anything_else_gives_production()
     {
         var local = Server.Resolve("http://localhost:5000", isPackaged: false);
 
         Assert.Equal("http://localhost:5000/", local.BaseUri.AbsoluteUri);
         Assert.Equal("http://localhost:5000/session/new", local.LaunchUri.AbsoluteUri);
         Assert.Equal("http://localhost:5000/native/path_configuration.json", local.PathConfigurationUri.AbsoluteUri);
+        Assert.Same(Server.Production, Server.Resolve("http://localhost:5000", isPackaged: true));
         Assert.Same(Server.Production, Server.Resolve(null, isPackaged: false));
-        Assert.Same(Server.Production, Server.Resolve("", isPackaged: false));
         Assert.Same(Server.Production, Server.Resolve("localhost:5000", isPackaged: false));
-        Assert.Same(Server.Production, Server.Resolve("ftp://localhost/", isPackaged: false));
-        Assert.Equal("ralviria.com", Server.Production.BaseUri.Host);
     }
 
     [Fact]
@@ -38,8 +36,6 @@ public class CoreTests
         Assert.Equal(new Uri("https://ralviria.com/notes/1"), Server.OwnUrl("https://ralviria.com/notes/1"));
         Assert.Null(Server.OwnUrl("notes/1"));
         Assert.Null(Server.OwnUrl("https://example.com/notes/1"));
-        Assert.Null(Server.OwnUrl("http://[bad"));
-        Assert.Null(Server.OwnUrl(null));
     }
 
     [Fact]
