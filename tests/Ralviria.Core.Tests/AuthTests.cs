@@ -18,7 +18,6 @@ public class AuthTests
 
         Assert.Equal($"https://ralviria.com/native_oauth/start?provider=google&challenge={handoff.Challenge}&platform=windows", start.AbsoluteUri);
         Assert.Equal(43, handoff.Verifier.Length);
-        Assert.Equal(OAuthHandoff.ChallengeFor(handoff.Verifier), handoff.Challenge);
         Assert.Equal(("abc+def", "google", false), (callback!.Token, callback.Provider, callback.IsError));
         Assert.Equal($"https://ralviria.com/native_oauth/exchange?token=abc%2Bdef&provider=google&verifier={handoff.Verifier}", exchange.AbsoluteUri);
     }

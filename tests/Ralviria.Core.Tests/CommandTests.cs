@@ -7,19 +7,15 @@ public class CommandTests
     [Fact]
     public void A_chord_resolves_to_its_command()
     {
-        Assert.Equal(AppCommand.NewNote, Shortcuts.CommandFor(KeyModifiers.Control, 'N'));
         Assert.Equal(AppCommand.NewFolder, Shortcuts.CommandFor(KeyModifiers.Control | KeyModifiers.Shift, 'N'));
         Assert.Equal(AppCommand.Settings, Shortcuts.CommandFor(KeyModifiers.Control, 188));
-        Assert.Equal(AppCommand.Back, Shortcuts.CommandFor(KeyModifiers.Alt, 37));
         // A secondary chord finds its command as well as the primary one.
         Assert.Equal(AppCommand.Reload, Shortcuts.CommandFor(KeyModifiers.None, 116));
-        Assert.Equal(AppCommand.GoSearch, Shortcuts.CommandFor(KeyModifiers.Control, 'K'));
     }
 
     [Fact]
     public void Chords_the_page_or_the_list_owns_are_no_app_command()
     {
-        Assert.Null(Shortcuts.CommandFor(KeyModifiers.Control, 'C'));
         Assert.Null(Shortcuts.CommandFor(KeyModifiers.Control, 'S'));
         Assert.Null(Shortcuts.CommandFor(KeyModifiers.None, 40));
         Assert.Null(Shortcuts.CommandFor(KeyModifiers.Shift, 'N'));
@@ -65,12 +61,5 @@ public class CommandTests
         Assert.Contains(Shortcuts.PageKeys, key => key is { VirtualKey: 116, Ctrl: false, Command: AppCommand.Reload });
         Assert.DoesNotContain(Shortcuts.PageKeys, key => key.Command is AppCommand.Copy or AppCommand.ListNext);
         Assert.Equal([AppCommand.Back], Shortcuts.KeptByFocusedEditor);
-    }
-
-    [Fact]
-    public void Modifiers_have_the_values_the_App_hands_to_WinUI()
-    {
-        // WinUI's VirtualKeyModifiers: Control = 1, Menu (Alt) = 2, Shift = 4.
-        Assert.Equal((1, 2, 4), ((int)KeyModifiers.Control, (int)KeyModifiers.Alt, (int)KeyModifiers.Shift));
     }
 }

@@ -33,27 +33,18 @@ public class RoutingTests
     }
 
     [Fact]
-    public void A_native_list_page_becomes_its_list_route()
-    {
-        var decision = Decide("https://ralviria.com/containers/42?sort=oldest", VisitSource.Sidebar);
-
-        Assert.Equal(RouteKind.NativeList, decision.Kind);
-        Assert.Equal(new ListRoute.Folder(42), decision.List);
-        Assert.Equal("folder:42", decision.SidebarKey);
-    }
-
-    [Fact]
     public void Every_built_in_list_page_names_its_list()
     {
         string[] pages =
         [
-            "dashboard", "notes/inbox", "notes/search?q=x", "notes/favorited", "containers", "containers/5",
+            "dashboard", "notes/inbox", "notes/search?q=x", "notes/favorited", "containers", "containers/42?sort=oldest",
             "tags", "tags/9",
         ];
 
-        var names = pages.Select(page => Decide("https://ralviria.com/" + page, VisitSource.ListSide).List?.ViewControllerName);
+        var decisions = pages.Select(page => Decide("https://ralviria.com/" + page, VisitSource.Sidebar)).ToList();
 
-        Assert.Equal(ListRoute.KnownNames.Order(), names.Order());
+        Assert.Equal(ListRoute.KnownNames.Order(), decisions.Select(decision => decision.List?.ViewControllerName).Order());
+        Assert.Equal((RouteKind.NativeList, new ListRoute.Folder(42), "folder:42"), (decisions[5].Kind, decisions[5].List, decisions[5].SidebarKey));
     }
 
     [Fact]

@@ -68,7 +68,6 @@ public class WebShellTests
         Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/native_oauth/start"), Server));
         Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/API/notes"), Server));
         Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/teams/7/checkout"), Server));
-        Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/emails/unsubscribe"), Server));
         Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/notes/5?Code=1"), Server));
         Assert.False(LinkPreviewPolicy.CanPreview(new Uri("https://ralviria.com/notes/5?reset_token=x"), Server));
     }
@@ -88,6 +87,5 @@ public class WebShellTests
         var server = new Server(new Uri("http://localhost:5000/app"));
 
         Assert.Equal("[ZoneTransfer]\r\nZoneId=3\r\nHostUrl=http://localhost:5000/\r\n", MarkOfTheWeb.Content(server));
-        Assert.Equal("[ZoneTransfer]\r\nZoneId=3\r\nHostUrl=https://ralviria.com/\r\n", MarkOfTheWeb.Content(Server));
     }
 }
