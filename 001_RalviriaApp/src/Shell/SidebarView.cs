@@ -112,7 +112,12 @@ public sealed class SidebarView : ISidebar
     public void SetInboxCount(int? count)
     {
         // Zero shows no count, as in the browse answer.
-        _inboxCount = count is > 0 ? count : null;
+        var shown = count is > 0 ? count : null;
+        if (_inboxCount == shown)
+        {
+            return;
+        }
+        _inboxCount = shown;
         Render();
     }
 
