@@ -100,8 +100,7 @@ public sealed class AppCommands : IAppCommands
         {
             AppCommand.Sidebar => !_window.IsNoteWindow,
             AppCommand.OpenInNewWindow or AppCommand.CopyLink => NoteInFront() is not null,
-            AppCommand.Move or AppCommand.Archive => NoteActions() is { CanFile: true },
-            AppCommand.Delete => NoteActions() is not null,
+            AppCommand.Move or AppCommand.Archive or AppCommand.Delete => NoteActions() is { CanFile: true },
             _ => true,
         };
     }
