@@ -744,4 +744,11 @@ public static class ListParts
         return (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(
             Windows.System.VirtualKey.Control) & Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
     }
+
+    /// <summary>Whether the Shift key is held on the current thread.</summary>
+    public static bool ShiftDown()
+    {
+        return (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(
+            Windows.System.VirtualKey.Shift) & Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
+    }
 }

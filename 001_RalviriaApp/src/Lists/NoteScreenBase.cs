@@ -349,7 +349,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
                 StepNote(args.Key == VirtualKey.Down ? 1 : -1);
                 args.Handled = true;
                 break;
-            case VirtualKey.A when ListParts.CtrlDown() && OffersSelectAll:
+            case VirtualKey.A when ListParts.CtrlDown() && !ListParts.ShiftDown() && OffersSelectAll:
                 SelectAll();
                 args.Handled = true;
                 break;
