@@ -1,6 +1,6 @@
 // A stand-in for the Ralviria web server, not the server itself: plain HTML pages for the paths the
 // app routes to, the sign-in page and the OAuth handoff. A page after a form post carries the
-// flash notice in <meta name="ralviria-flash">.
+// flash notice in <meta name="ralviria-flash"> and in its body.
 using System.Net;
 using Ralviria.Core;
 using Ralviria.Core.Auth;
@@ -19,9 +19,10 @@ public static class Pages
         IResult Page(HttpContext context, string title, string body, string? newNote = null, int status = 200)
         {
             var session = SessionOf(context);
-            var flash = session?.Flash is { } notice
-                ? $"<meta name=\"ralviria-flash\" content=\"{E(notice)}\"{(session.FlashAlert ? " data-kind=\"alert\"" : "")}>"
-                : "";
+            var (flash, shown) = session?.Flash is { } notice
+                ? ($"<meta name=\"ralviria-flash\" content=\"{E(notice)}\"{(session.FlashAlert ? " data-kind=\"alert\"" : "")}>",
+                    $"<p role=\"{(session.FlashAlert ? "alert" : "status")}\">{E(notice)}</p>")
+                : ("", "");
             if (session is not null)
             {
                 session.Flash = null;
@@ -44,7 +45,7 @@ public static class Pages
             return Results.Content($"""
                 <!DOCTYPE html>
                 <html lang="en"><head><meta charset="utf-8"><title>{E(title)} · Ralviria (stand-in)</title>{flash}{meta}</head>
-                <body>{nav}<h1>{E(title)}</h1>{body}{auth}</body></html>
+                <body>{nav}<h1>{E(title)}</h1>{shown}{body}{auth}</body></html>
                 """, "text/html; charset=utf-8", statusCode: status);
         }
 
