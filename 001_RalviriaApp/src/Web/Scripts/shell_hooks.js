@@ -66,7 +66,6 @@
       if (field) field.focus();
     },
     edit: function (command) { return document.execCommand(command); },
-    zoom: function (factor) { document.documentElement.style.zoom = factor; },
     submit: function () {
       if (held) HTMLFormElement.prototype.submit.call(held);
       held = null;
