@@ -737,18 +737,16 @@ public static class ListParts
     }
 
     /// <summary>Whether the Control key is held on the current thread.</summary>
-    public static bool CtrlDown()
+    public static bool CtrlDown() => KeyDown(Windows.System.VirtualKey.Control);
+
+    /// <summary>Whether the Shift key is held on the current thread.</summary>
+    public static bool ShiftDown() => KeyDown(Windows.System.VirtualKey.Shift);
+
+    private static bool KeyDown(Windows.System.VirtualKey key)
     {
         // GetKeyStateForCurrentThread returns flags, so the Down bit is masked out. Comparing for
         // equality would fail whenever another flag, such as Locked, is set.
         return (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(
-            Windows.System.VirtualKey.Control) & Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
-    }
-
-    /// <summary>Whether the Shift key is held on the current thread.</summary>
-    public static bool ShiftDown()
-    {
-        return (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(
-            Windows.System.VirtualKey.Shift) & Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
+            key) & Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
     }
 }
