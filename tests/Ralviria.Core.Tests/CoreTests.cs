@@ -113,6 +113,7 @@ public class CoreTests
 
         Assert.Equal("Could not read %USERPROFILE%\\Documents\\Notes\\[file]\nat Ralviria.Load() for [user] in D:/Data/.config", text);
         Assert.Equal("%USERPROFILE%\\.nuget\\Ralviria.Core.dll", ReportScrubber.ModulePath("C:\\Users\\alice\\.nuget\\Ralviria.Core.dll", "alice"));
+        Assert.Equal("Saving C:\\Temp\\[file] D:\\Backup", ReportScrubber.Text("Saving C:\\Temp\\draft.txt D:\\Backup"));
         Assert.Equal("Ed wrote", ReportScrubber.Text("Ed wrote", "Ed"));
         Assert.Null(ReportScrubber.Text(null));
     }

@@ -78,6 +78,8 @@ public class NotePaneTests
 
         Assert.Equal(Other, _pane.Shown);
         Assert.DoesNotContain("open /notes/1?auto_open=1", _events);
+        _pane.ListLoaded(_list, Newest);
+        Assert.Null(_pane.Placeholder);
 
         var pane = new NotePaneState(_scheduler);
         pane.SetWidth(1200);

@@ -33,8 +33,10 @@ namespace Ralviria.Core.Diagnostics
             @"(?i)\b[a-z]:[\\/]+users[\\/]+[^\\/""'<>|\r\n]+",
             RegexOptions.Compiled);
 
+        // A segment may hold spaces, but stops before whitespace that starts another path, so a
+        // line naming two paths is two matches and each loses its own file name.
         private static readonly Regex WindowsPath = new(
-            @"(?i)(?:\b[a-z]:|\\\\[^\\\s""']+|%USERPROFILE%)(?:[\\/][^\\/""'<>|\r\n]*)+",
+            @"(?i)(?:\b[a-z]:|\\\\[^\\\s""']+|%USERPROFILE%)(?:[\\/](?:(?!\s+(?:[a-z]:|\\\\|%USERPROFILE%))[^\\/""'<>|\r\n])*)+",
             RegexOptions.Compiled);
 
         public static string? Text(string? text, string? userName = null)

@@ -161,7 +161,7 @@ public sealed class NotePaneState
         Current = after ?? AutoOpenMark.Remove(before);
         _paneOwner = owner;
         Placeholder = null;
-        MarkRequested?.Invoke(AutoOpenMark.Remove(before));
+        MarkRequested?.Invoke(Current);
     }
 
     /// <summary>
@@ -226,6 +226,7 @@ public sealed class NotePaneState
         // A note already open keeps the pane; it is only re-marked.
         if (Current is not null)
         {
+            Placeholder = null;
             MarkRequested?.Invoke(Current);
             return;
         }
