@@ -373,7 +373,8 @@ public sealed class RowListView
         var item = List.Items.OfType<ListViewItem>().ToList();
         // Tries the same index, then one above, then one further below and above, so the nearest
         // note wins, with the lower slot checked first at each distance.
-        for (var distance = 0; distance < item.Count; distance++)
+        // The reach covers the old index too, since the rows above may be all that is left.
+        for (var distance = 0; distance < Math.Max(index, item.Count); distance++)
         foreach (var candidate in new[] { index + distance, index - distance - 1 })
         {
             if (candidate < 0 || candidate >= item.Count) continue;

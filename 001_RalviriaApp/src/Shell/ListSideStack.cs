@@ -34,9 +34,12 @@ public sealed class ListSideStack : IListSide
     /// </summary>
     public void Show(IListSideScreen screen, WebPresentation presentation, bool animated = true)
     {
-        // The leaving screen hears Disappeared before the stack changes, in every case including
-        // Pop.
-        Top?.Disappeared();
+        // The leaving screen hears Disappeared before the stack changes; Pop tells it itself, and
+        // only when there is a screen beneath to go back to.
+        if (presentation != WebPresentation.Pop)
+        {
+            Top?.Disappeared();
+        }
         switch (presentation)
         {
             case WebPresentation.Replace:
@@ -53,7 +56,7 @@ public sealed class ListSideStack : IListSide
                 }
                 break;
             // Pop ignores the screen passed in; with one screen or none, Pop returns false and
-            // nothing changes, though Disappeared has already been raised.
+            // nothing changes.
             case WebPresentation.Pop:
                 Pop();
                 return;
