@@ -409,8 +409,10 @@ public sealed class DashboardScreen : NoteScreenBase
         }
         // Taken before the await so a response arriving meanwhile cannot change the token sent.
         string csrf = CsrfToken;
-        // Optimistic: every section holding a card is dropped before the server answers. Any
-        // failure refreshes from the server to restore the true state.
+        // Optimistic: every section holding a card is dropped before the server answers, and the
+        // kept response loses its card so a rebuild does not bring it back. Any failure refreshes
+        // from the server to restore the true state.
+        _response.Card = null;
         _sections = _sections.Where(section => !section.Rows.Any(row => row is DashboardRow.Card)).ToList();
         Render();
         try

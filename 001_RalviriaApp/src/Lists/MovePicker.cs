@@ -152,8 +152,11 @@ public sealed class MovePicker : IMovePicker
 			{
 				list.Items.Add(Row(folder, teamId, knowsCurrent && folder.Id == current, brushes));
 			}
-			// The status line stays visible over an empty tree. It still reads "Loading folders…"
-			// because nothing changes its text on success.
+			// The status line stays visible over an empty tree, saying there are no folders.
+			if (folders.Count == 0)
+			{
+				status.Text = "No folders yet.";
+			}
 			status.Visibility = folders.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
 		}
 	}
