@@ -53,6 +53,9 @@ public sealed class NotePane : INotePane
         EventHandler themeChanged = (_, _) => WebLog.Guard("pane theme", Restyle);
         EventHandler signedOut = (_, _) => WebLog.Guard("pane sign-out", () =>
         {
+            // Bumped so a prompt still waiting resolves as stale and does not restart the parked
+            // page.
+            _showing++;
             _page?.Park();
             Hide("Choose a note to read it here.");
         });

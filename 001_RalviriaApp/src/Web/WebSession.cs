@@ -77,6 +77,9 @@ public sealed class WebSession : IWebSession
     {
         try
         {
+            // Yields first, so a failure before the creation's own await still comes after the
+            // caller has stored this task, and the reset below forgets it.
+            await Task.Yield();
             Directory.CreateDirectory(_services.Paths.WebViewData);
             var options = new CoreWebView2EnvironmentOptions
             {

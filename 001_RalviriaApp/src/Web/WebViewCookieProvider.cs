@@ -42,11 +42,13 @@ public sealed class WebViewCookieProvider(DispatcherQueue queue, WebSession sess
 
     public void Detach(CoreWebView2 core) => _live.Remove(core);
 
-    /// <summary>Forgets every managed view: their environment is gone, and asking one would fail.</summary>
-    public void Reset()
+    /// <summary>Forgets every managed view: their environment is gone, and asking one would fail.
+    /// With <paramref name="keepWindowViews"/> only the hidden view goes, as when its window
+    /// closed while the environment lives on.</summary>
+    public void Reset(bool keepWindowViews = false)
     {
         // Every window view is dropped too, since all of them shared the environment that ended.
-        _live.Clear();
+        if (!keepWindowViews) _live.Clear();
         var hidden = _hidden;
         _hidden = null;
         try
@@ -162,18 +164,19 @@ public sealed class WebViewCookieProvider(DispatcherQueue queue, WebSession sess
             // Never shown; closed at once if its window went away meanwhile, and dropped when
             // the window closes.
             controller.IsVisible = false;
-            // The awaits above can outlast the window; a view made on a closed window is not kept.
-            if (window.IsClosed)
+            // The awaits above can outlast the window; a view made on a closed window is not kept,
+            // nor a second one when another read made the hidden view meanwhile: that one answers.
+            if (window.IsClosed || _hidden is not null)
             {
                 controller.Close();
-                return null;
+                return window.IsClosed ? null : _hidden!.CoreWebView2;
             }
             _hidden = controller;
             window.Closed += (_, _) =>
             {
                 // Only the controller made for this window is reset; a newer hidden view stays.
                 if (_hidden != controller) return;
-                Reset();
+                Reset(keepWindowViews: true);
             };
             return controller.CoreWebView2;
         }
