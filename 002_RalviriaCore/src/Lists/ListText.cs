@@ -14,7 +14,7 @@ public static class ListText
         number == 1 ? $"1 {noun}" : $"{number} {noun}s";
 
     /// <summary>
-    /// How long ago, in the steps a list date uses (§02.3).
+    /// How long ago, in the steps a list date uses.
     /// </summary>
     public static string RelativeAge(DateTimeOffset date, DateTimeOffset now)
     {
@@ -132,14 +132,14 @@ public static class ListText
 
     /// <summary>
     /// What a filing announcement is spoken as: the verb and the note, or the verb
-    /// and how many notes (§02.5).
+    /// and how many notes.
     /// </summary>
     public static string Filed(string verb, IReadOnlyList<NativeNote> notes) =>
         notes.Count == 1
             ? $"{verb} \u201c{notes[0].Title}\u201d"
             : $"{verb} {notes.Count} notes";
 
-    /// <summary>"Moved 3 notes to Books" / "Moved to Books" (§02.5).</summary>
+    /// <summary>"Moved 3 notes to Books" / "Moved to Books".</summary>
     public static string Moved(int count, string folder) =>
         count == 1 ? $"Moved to {folder}" : $"Moved {count} notes to {folder}";
 
@@ -153,8 +153,7 @@ public static class ListText
             : $"{done}. {Counted(referrers, "note")} still {(referrers == 1 ? "links" : "link")} to {(referrers == 1 ? "it" : "them")}.";
 
     /// <summary>
-    /// What the selection header reads: "N selected", or the prompt at zero
-    /// (§02.5).
+    /// What the selection header reads: "N selected", or the prompt at zero.
     /// </summary>
     public static string Selected(int count) =>
         count == 0 ? "Select notes" : $"{count} selected";

@@ -8,7 +8,7 @@ namespace Ralviria.Core.Lists;
 ///
 /// The behaviour both front ends share: the page is read, paging appends the
 /// next one, choosing a sort reads from the top, and select all keeps ticking
-/// rows as further pages arrive (§02.3, §02.5).
+/// rows as further pages arrive.
 ///
 /// Transport lives in the front end. Each page load has a token so a slow page
 /// cannot overwrite the sort or query that replaced it.
@@ -81,7 +81,7 @@ public sealed class NoteListState
     /// Whether removing rows removed a page that later pages were before. Paging
     /// stops until the refresh has re-read the loaded prefix: the next page aligned
     /// to the shortened list is the rows the removal pulled up, which the list
-    /// already showed, so appending it would put them in twice (§02.3).
+    /// already showed, so appending it would put them in twice.
     /// </summary>
     public bool NeedsRefresh { get; private set; }
 
@@ -100,7 +100,7 @@ public sealed class NoteListState
 
     /// <summary>
     /// The server URL for the next page, or <c>null</c> when the list is not
-    /// paging right now. Null is "disabled, so the watcher does nothing" (§02.3).
+    /// paging right now. Null is "disabled, so the watcher does nothing".
     /// </summary>
     public Uri? NextPageUrl
     {
@@ -146,7 +146,7 @@ public sealed class NoteListState
 
     /// <summary>
     /// Puts a sort in effect, as the sort control does. Returns false for a sort
-    /// the server does not know or one already in effect (§02.3: choosing a sort
+    /// the server does not know or one already in effect (choosing a sort
     /// reads from the first page, replacing the rows).
     /// </summary>
     public bool ChangeSort(string sort)
@@ -184,7 +184,7 @@ public sealed class NoteListState
     /// <summary>
     /// Takes notes out of the loaded rows, as acting on them elsewhere leaves
     /// them: filing into another folder, moving them in bulk. Total drops by
-    /// what left, and paging waits for a refresh (§02.3).
+    /// what left, and paging waits for a refresh.
     /// </summary>
     public void Remove(IEnumerable<long> noteIds)
     {
@@ -214,7 +214,7 @@ public sealed class NoteListState
 
     /// <summary>
     /// Empties the list before the next request, as removing the pane's filter
-    /// does (§03.3).
+    /// does.
     /// </summary>
     public void Clear()
     {

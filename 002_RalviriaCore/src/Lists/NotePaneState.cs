@@ -6,8 +6,7 @@ namespace Ralviria.Core.Lists;
 /// clearing the pane does.
 ///
 /// <see cref="Shown"/> is the address the pane displays, mark included, and
-/// <see cref="Current"/> is the note a list row should offer as marked
-/// (§02.2, §02.3, §02.4).
+/// <see cref="Current"/> is the note a list row should offer as marked.
 /// </summary>
 public sealed class NotePaneState
 {
@@ -166,7 +165,7 @@ public sealed class NotePaneState
 
     /// <summary>
     /// The pane's own page navigated (pane back, or a follow inside a note): the
-    /// note it now holds is the row on offer (§02.4).
+    /// note it now holds is the row on offer.
     /// </summary>
     public void PaneNavigated(Uri url)
     {

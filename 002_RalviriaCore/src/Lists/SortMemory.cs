@@ -4,7 +4,7 @@ using Ralviria.Core.Settings;
 namespace Ralviria.Core.Lists;
 
 /// <summary>
-/// The sort each list is held in, remembered on this device (§02.3).
+/// The sort each list is held in, remembered on this device.
 ///
 /// Remembering the sort per list in app settings is why reopening a list holds
 /// the sort it was set to rather than reverting. A sort named in a link still

@@ -3,7 +3,7 @@ using Ralviria.Core.Json;
 namespace Ralviria.Core.Lists;
 
 /// <summary>
-/// What an undo offer claims, decided in one place for every bulk action (§02.5).
+/// What an undo offer claims, decided in one place for every bulk action.
 ///
 /// The answer says what actually changed: a filing that all already contained
 /// changes nothing. An undo built from what was asked would then offer to

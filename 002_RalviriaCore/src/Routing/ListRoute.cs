@@ -142,7 +142,7 @@ public abstract record ListRoute
     /// <summary>
     /// True for lists that are one place and nothing else (<c>Inbox</c>, <c>Folders</c>,
     /// <c>Folder</c>) — the controller greys its create-folder button the way the dashboard
-    /// greys its inbox tile, rather than naming a place you may not be in. Review 5.12.
+    /// greys its inbox tile, rather than naming a place you may not be in.
     /// </summary>
     public bool IsOnePlace => this is Inbox or Folders or Folder;
 
@@ -169,10 +169,10 @@ public abstract record ListRoute
         $"listSort:{RequestUrl(Server.Production).AbsolutePath}";
 
     /// <summary>
-    /// The word for the thing a list holds, in <c>runner-spec.md</c>'s vocabulary:
+    /// The word for the thing a list holds:
     /// <c>native_notes</c> holds notes, <c>native_tags</c> holds tags. It only appears in the
     /// empty-state message — the selection announcement says <b>Notes</b> regardless, matching
-    /// macOS, which names the tab. Push one home (spec rule 2) so a new list cannot be missed.
+    /// macOS, which names the tab. Push one home so a new list cannot be missed.
     /// </summary>
     public string Noun => this switch
     {
@@ -188,7 +188,7 @@ public abstract record ListRoute
     };
 
     /// <summary>
-    /// What an empty list says in its one place of honour (runner-spec, empty states).
+    /// What an empty list says in its one place of honour.
     /// Mirrors <c>NotesView.emptyList</c> — except the Inbox: macOS's IS the Swift default,
     /// which carries <b>two</b> sentences, and the runner+Swift contract tests hold its own
     /// strings, so it stays untouched (shared-strings). Naming Inbox here would have changed
@@ -252,7 +252,7 @@ public abstract record ListRoute
     /// <summary>
     /// Is this URL a list the runner's panes know? The website's `?native=0` escape is NOT:
     /// it renders the real page, so callers leave it be — claiming it made the header
-    /// back-chevron disappear on the §5-previewed escape with no way back (Review 1.12).
+    /// back-chevron disappear on the escape with no way back.
     /// </summary>
     public static ListRoute? FromUrl(Uri url) => IsFullPage(url) ? null : FromPath(url);
 
@@ -265,7 +265,7 @@ public abstract record ListRoute
 
     /// <summary>
     /// Everything the client takes out before working in routes — the escape, and the session
-    /// key now the proxy can invent one (design.md §9.6 answers).
+    /// key now the proxy can invent one.
     /// </summary>
     public static Uri WithoutFullPage(Uri url) => UrlQuery.Without(url, "native");
 

@@ -3,7 +3,7 @@ using Ralviria.Core.Routing;
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// The native rail's participation in link behavior (WebViews.md §14): what a middle-click
+/// The native rail's participation in link behavior: what a middle-click
 /// and what a link pointing off Ralviria are allowed to mean, decided from the address alone.
 /// </summary>
 public static class LinkPolicy

@@ -1,7 +1,7 @@
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// What a hover over a link is allowed to fetch (WebViews.md §14.8) — only addresses on
+/// What a hover over a link is allowed to fetch — only addresses on
 /// the own server that are safe to read without consuming anything: a credential URL
 /// would be spent by earlier arrival, an export or OAuth link starts work, and a billing
 /// link touches money.

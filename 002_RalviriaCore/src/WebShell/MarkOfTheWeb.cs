@@ -2,7 +2,7 @@ namespace Ralviria.Core.WebShell;
 
 /// <summary>
 /// The Zone.Identifier alternate data stream the WebView host writes on every file it
-/// saves from a page's download (WebViews.md §15.3). The container's engine is standing
+/// saves from a page's download. The container's engine is standing
 /// in for a browser, so a downloaded file receives the same provenance mark a browser
 /// would put on it.
 /// </summary>

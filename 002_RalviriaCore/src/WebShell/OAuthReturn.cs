@@ -3,7 +3,7 @@ using Ralviria.Core.Auth;
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// The native rail's end (WebViews.md §6): the consumed URL rewritten to the page that
+/// The native rail's end: the consumed URL rewritten to the page that
 /// finishes the sign-in, and the clock its continuation is allowed to run
 /// (<see cref="AttemptLifetime"/>).
 /// </summary>

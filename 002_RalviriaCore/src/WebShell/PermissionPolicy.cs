@@ -1,7 +1,7 @@
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// The answer to a page's request to use a platform capability (WebViews.md §15.2). The
+/// The answer to a page's request to use a platform capability. The
 /// WebView host resolves these as they arrive, without asking the person.
 /// </summary>
 public static class PermissionPolicy
@@ -28,7 +28,7 @@ public static class PermissionPolicy
 
         // The file read/write question WebView2 can surface for an offline
         // copy being saved there — left to the browser's own
-        // ordinary flow (WebViews.md §11, §15.2).
+        // ordinary flow.
         "FileReadWrite" => ownOrigin
             ? PermissionAnswer.DefaultBrowserBehavior
             : PermissionAnswer.Deny,

@@ -1,8 +1,8 @@
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// Which of a response's own headers a host copies onto the page it serves (WebViews.md
-/// §10). The host fulfils every request itself, and a fulfilled response's headers are
+/// Which of a response's own headers a host copies onto the page it serves.
+/// The host fulfils every request itself, and a fulfilled response's headers are
 /// the page's entire policy — a blanket copy would also replay headers that describe the
 /// transfer and not the page.
 /// </summary>

@@ -4,7 +4,7 @@ using Ralviria.Core.Routing;
 namespace Ralviria.Core.WebShell;
 
 /// <summary>
-/// The typed core's reading of a page's visit *intent* (WebViews.md §7) — what Turbo 8
+/// The typed core's reading of a page's visit *intent* — what Turbo 8
 /// would have done inside the page, decided here because no page-level Turbo runs in the
 /// rail.
 /// </summary>
@@ -19,7 +19,7 @@ public static class VisitPolicy
         (source == VisitSource.Start && current is not null && SamePage(url, current));
 
     /// <summary>
-    /// Whether a destination is placed without moving the view (WebViews.md §6.5).
+    /// Whether a destination is placed without moving the view.
     /// </summary>
     public static bool StaysInProposingView(RouteKind kind) =>
         kind is RouteKind.StayInPane or RouteKind.StayInModal;
