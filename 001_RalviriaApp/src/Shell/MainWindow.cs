@@ -29,7 +29,7 @@ namespace Ralviria.App.Shell;
 /// navigator (so Back and Forward are per-window), its own web pages, and its own focus regions.
 /// A window is either a main window or a note window. A restored one keeps its id and its saved
 /// size and place; a fresh one is centred on its display, or put down and to the right of the
-/// window it was opened from (docs/FOCUS_AND_WINDOWS.md, docs/WINDOW_LAYOUT.md).
+/// window it was opened from.
 /// </summary>
 public sealed class MainWindow : IAppWindow
 {
@@ -174,7 +174,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// The address of the note this note window is showing: the topmost note page in the list
-    /// side, without its auto-open mark (docs/FULLSCREEN_NOTE_WINDOWS.md).
+    /// side, without its auto-open mark.
     /// </summary>
     private Uri? NoteWindowNote()
     {
@@ -338,7 +338,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// Whatever holds the keyboard focus right now, readable later: a menu click takes focus
-    /// away before its command sees it (FOCUS_AND_WINDOWS.md).
+    /// away before its command sees it.
     /// </summary>
     public DependencyObject? FocusedElement
     {
@@ -387,7 +387,7 @@ public sealed class MainWindow : IAppWindow
     }
 
     /// <summary>
-    /// Tab cycles the regions together (FOCUS_AND_WINDOWS.md): which ones are there at all
+    /// Tab cycles the regions together: which ones are there at all
     /// depends on the window kind and the pane.
     /// </summary>
     public void CycleFocus(bool backwards)
@@ -570,7 +570,7 @@ public sealed class MainWindow : IAppWindow
     }
 
     /// <summary>
-    /// The window was resized (docs/LAYOUT.md): narrowing past the breakpoint moves the pane's
+    /// The window was resized: narrowing past the breakpoint moves the pane's
     /// note onto the list side, and widening back past it returns the note to the pane.
     /// </summary>
     private void Resized()
@@ -631,7 +631,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// Puts the sidebar, the note host, and the two grid columns where the window shape wants
-    /// them (LAYOUT.md "Sidebar"): no sidebar on the sign-in screen or in a note window, a
+    /// them: no sidebar on the sign-in screen or in a note window, a
     /// one-pixel rule against the list when it is up, and the note pane beside a 400-pixel list
     /// when the pane shows.
     /// </summary>
@@ -721,7 +721,7 @@ public sealed class MainWindow : IAppWindow
     /// <summary>
     /// Puts the window in place: a restored window at its saved bounds, otherwise below and to
     /// the right of the window it was opened from, or centred on its display. Every place is
-    /// clamped so the window stays on a screen that exists (docs/WINDOW_LAYOUT.md).
+    /// clamped so the window stays on a screen that exists.
     /// </summary>
     private void Place(PointInt32? cascadeFrom)
     {
@@ -766,7 +766,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// Pulls a remembered rectangle back onto a screen that still exists at that place, for a
-    /// monitor layout that changed underneath it (docs/WINDOW_LAYOUT.md).
+    /// monitor layout that changed underneath it.
     /// </summary>
     private static RectInt32 Clamp(RectInt32 rect)
     {
@@ -805,7 +805,7 @@ public sealed class MainWindow : IAppWindow
         _commands.ApplyTheme(theme.Current);
         if (theme.IsHighContrast)
         {
-            // The backdrop is disabled under a contrast theme (LAYOUT.md: Window surface);
+            // The backdrop is disabled under a contrast theme;
             // the system brushes are used instead.
             Window.SystemBackdrop = null;
             _root.Background = ThemeService.SystemBrush("SystemControlBackgroundAltHighBrush");
@@ -842,7 +842,7 @@ public sealed class MainWindow : IAppWindow
     }
 
     /// <summary>
-    /// The sign-in screen (docs/BROWSING_MODEL.md): no note pane and no sidebar, the launch
+    /// The sign-in screen: no note pane and no sidebar, the launch
     /// address replacing the list side. A modal still up is dismissed first.
     /// </summary>
     private void ShowSignIn()
@@ -863,7 +863,7 @@ public sealed class MainWindow : IAppWindow
     }
 
     /// <summary>
-    /// Someone signed in (docs/BROWSING_MODEL.md): a note window opens its note, a main window
+    /// Someone signed in: a note window opens its note, a main window
     /// the dashboard and then where the held link or the sign-in leads; a second announcement
     /// is ignored. The location only counts when the sign-in happened in this window.
     /// </summary>
@@ -890,7 +890,7 @@ public sealed class MainWindow : IAppWindow
         if (IsNoteWindow)
         {
             // A note window holds one page: its held link, its saved note, or the dashboard,
-            // opened without the auto-open mark (FULLSCREEN_NOTE_WINDOWS.md).
+            // opened without the auto-open mark.
             var placed = sidePage ?? server.OwnUrl(_restoring?.OpenNote) ?? server.Resolve("dashboard");
             var noteAddress = AutoOpenMark.Remove(placed);
             var note = Services.WebPages.CreatePage(noteAddress, WebPageRole.NoteWindow, this);

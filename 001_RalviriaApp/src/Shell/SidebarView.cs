@@ -17,7 +17,7 @@ using Ralviria.Core.Sidebar;
 namespace Ralviria.App.Shell;
 
 /// <summary>
-/// The destinations column of a main window (LAYOUT.md "Sidebar"): the places, the personal
+/// The destinations column of a main window: the places, the personal
 /// folder tree, shared folders, teams and the More section, as Core <see cref="SidebarTree"/>
 /// builds them from the sidebar browse answer. Rows route through the window's navigator as
 /// sidebar visits; notes dropped on the Inbox or a personal folder move there with Undo.
