@@ -149,15 +149,15 @@ public sealed class NotePaneState
     /// </summary>
     public void KeptEditing()
     {
-        if (_beforeShow is not (var before, var after, var owner))
+        if (_beforeShow is not (var shown, var current, var owner))
         {
             return;
         }
         _beforeShow = null;
         CancelPending();
-        Shown = before;
+        Shown = shown;
         // With no current note saved, the one shown, mark removed, stands in.
-        Current = after ?? AutoOpenMark.Remove(before);
+        Current = current ?? AutoOpenMark.Remove(shown);
         _paneOwner = owner;
         Placeholder = null;
         MarkRequested?.Invoke(Current);

@@ -204,7 +204,7 @@ namespace Ralviria.Core.Routing
 
         /// The named value as a boolean, or null when it is not one.
         public bool? Bool(string name) => _values.TryGetValue(name, out var value)
-            && (value.ValueKind == JsonValueKind.True || value.ValueKind == JsonValueKind.False) ? value.GetBoolean() : (bool?)null;
+            && (value.ValueKind == JsonValueKind.True || value.ValueKind == JsonValueKind.False) ? value.GetBoolean() : null;
 
         /// "refresh_on_return": whether the screen reloads its lists when it returns; false when unset.
         public bool RefreshOnReturn => Bool("refresh_on_return") ?? false;

@@ -11,7 +11,7 @@ public sealed class Router(Server server, PathConfiguration configuration)
     private static readonly Regex NotePage = new(@"^(/teams/\d+)?/notes/\d+$", RegexOptions.CultureInvariant);
 
     // A note's page or anything under it.
-    private static readonly Regex NoteOwnPage = new(@"^(/teams/\d+)?/notes/\d+(/.*)?$", RegexOptions.CultureInvariant);
+    private static readonly Regex NotePageOrBelow = new(@"^(/teams/\d+)?/notes/\d+(/.*)?$", RegexOptions.CultureInvariant);
 
     // A visit that ends a folder form — the folder list, a folder, a team or
     // a team's folder.
@@ -31,7 +31,7 @@ public sealed class Router(Server server, PathConfiguration configuration)
 
     // Whether `url` is a note's own page or any page of it.
     public static bool BelongsInPane(Uri url) =>
-        url.IsAbsoluteUri && NoteOwnPage.IsMatch(UrlQuery.NormalizedPath(url));
+        url.IsAbsoluteUri && NotePageOrBelow.IsMatch(UrlQuery.NormalizedPath(url));
 
     // Whether this visit is the form response with which a folder form
     // completed.

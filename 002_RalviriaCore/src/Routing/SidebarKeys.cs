@@ -56,8 +56,8 @@ public static class SidebarKeys
                 return ArchivedFolders;
             // A non-numeric second segment such as `new` falls through to later patterns or to no
             // key.
-            case ["containers", var id] when long.TryParse(id, out var sharedFolderId):
-                return Folder(sharedFolderId);
+            case ["containers", var id] when long.TryParse(id, out var folderId):
+                return Folder(folderId);
             case ["teams", "new"]:
                 return NewTeam;
             case ["teams", var id] when long.TryParse(id, out var teamId):

@@ -63,14 +63,14 @@ public sealed class SidebarTree
         var used = new HashSet<string>();
         // A local collapse wins over both a local expand and the server's state; with neither set,
         // only a server value of true expands.
-        bool Expanded(string key, bool? server) =>
+        bool Expanded(string key, bool? serverExpanded) =>
             !(locallyCollapsed?.Contains(key) ?? false)
-            && ((locallyExpanded?.Contains(key) ?? false) || server == true);
+            && ((locallyExpanded?.Contains(key) ?? false) || serverExpanded == true);
 
-        bool CanEdit = response.CsrfToken is not null;
+        bool canEdit = response.CsrfToken is not null;
         rows.AddRange(Folders(
             response.Personal, SidebarSection.Personal, 0, null,
-            CanEdit ? FolderTree.Personal : null, canReorder: CanEdit));
+            canEdit ? FolderTree.Personal : null, canReorder: canEdit));
         rows.Add(new SidebarRow
         {
             Key = "new-folder",
@@ -86,7 +86,7 @@ public sealed class SidebarTree
         {
             // Without a CSRF token nothing is editable, so team folders get no tree and none is
             // deletable or reorderable.
-            var tree = team.Id is { } id && CanEdit ? new FolderTree(id) : null;
+            var tree = team.Id is { } id && canEdit ? new FolderTree(id) : null;
             // Teams without an id fall back to a name-based key, so two unnamed-id teams with the
             // same name share a key and only the first is found by key.
             var key = team.Id is { } teamId ? SidebarKeys.Team(teamId) : "team-name:" + team.Name;
