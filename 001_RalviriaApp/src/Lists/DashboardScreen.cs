@@ -318,7 +318,7 @@ public sealed class DashboardScreen : NoteScreenBase
     // the whole top level is one column
     private static FrameworkElement Constrained(FrameworkElement element)
     {
-        element.MaxWidth = 720;
+        element.MaxWidth = Metrics.ReadableListWidth;
         return element;
     }
 
@@ -392,11 +392,11 @@ public sealed class DashboardScreen : NoteScreenBase
             Grid.SetColumn(dismiss, 2);
             grid.Children.Add(dismiss);
         }
-        var card_ = Ui.Card(Brushes, grid, radius: 12);
-        card_.Margin = new Thickness(0, 8, 0, 4);
-        card_.MaxWidth = 720;
-        AutomationProperties.SetName(card_, card.Title);
-        return card_;
+        var nudgeCard = Ui.Card(Brushes, grid, radius: 12);
+        nudgeCard.Margin = new Thickness(0, 8, 0, 4);
+        nudgeCard.MaxWidth = Metrics.ReadableListWidth;
+        AutomationProperties.SetName(nudgeCard, card.Title);
+        return nudgeCard;
     }
 
     private async Task DismissAsync(NativeNudgeCard card)
@@ -473,7 +473,7 @@ public sealed class DashboardScreen : NoteScreenBase
             Brushes);
         meterCard.CornerRadius = new CornerRadius(12);
         meterCard.Margin = new Thickness(0, 4, 0, 4);
-        meterCard.MaxWidth = 720;
+        meterCard.MaxWidth = Metrics.ReadableListWidth;
         AutomationProperties.SetName(
             meterCard, $"{meter.Label}, {meter.Used} of {meter.Limit} notes. Go unlimited");
         return meterCard;

@@ -43,7 +43,7 @@ public static class FolderReorderDialog
             };
             row.Children.Add(Ui.Glyph("\uE76F", 14, brushes[PaletteColor.Muted]));
             row.Children.Add(folder.Icon is { Length: > 0 }
-                ? (UIElement)new TextBlock { Text = folder.Icon }
+                ? new TextBlock { Text = folder.Icon }
                 : Ui.Glyph("\uE8B7", 14, brushes[PaletteColor.Accent]));
             row.Children.Add(new TextBlock { Text = folder.Name, VerticalAlignment = VerticalAlignment.Center });
             // The folder id rides in Tag and is read back when saving, so every item must carry

@@ -37,7 +37,7 @@ public static class ListParts
 
         Border card = Ui.Card(brushes, rows);
         card.Margin = new Thickness(0, 4, 0, 4);
-        card.MaxWidth = 720;
+        card.MaxWidth = Metrics.ReadableListWidth;
         return card;
     }
 
@@ -641,7 +641,7 @@ public static class ListParts
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(12),
             Margin = new Thickness(0, 4, 0, 4),
-            MaxWidth = 720,
+            MaxWidth = Metrics.ReadableListWidth,
             Child = column,
         };
     }
@@ -690,9 +690,9 @@ public static class ListParts
             column.Children.Add(button);
         }
 
-        if (secondary is var (label2, run2))
+        if (secondary is var (secondaryLabel, secondaryRun))
         {
-            HyperlinkButton link = Ui.LinkButton(label2, brushes, run2);
+            HyperlinkButton link = Ui.LinkButton(secondaryLabel, brushes, secondaryRun);
             link.HorizontalAlignment = HorizontalAlignment.Center;
             column.Children.Add(link);
         }

@@ -161,21 +161,21 @@ public sealed class NoteRow : ShadedRow, INoteRow
 
         // Recency sits top-aligned beside the title, so a title on two lines
         // does not pull it down.
-        var age_ = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(12, 3, 0, 0) };
+        var meta = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(12, 3, 0, 0) };
         if (note.Assistant is not null)
         {
             var mark = Ui.Badge("AI", theme[PaletteColor.Stale], theme[PaletteColor.Subtle], TextStyle.Badge);
             ToolTipService.SetToolTip(mark, $"Last written by {note.Assistant}");
-            age_.Children.Add(mark);
+            meta.Children.Add(mark);
         }
-        age_.Children.Add(Ui.Text(age, TextStyle.RowMeta, theme[PaletteColor.Muted], maxLines: 1));
+        meta.Children.Add(Ui.Text(age, TextStyle.RowMeta, theme[PaletteColor.Muted], maxLines: 1));
 
         var head = new Grid();
         head.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         head.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         head.Children.Add(title);
-        Grid.SetColumn(age_, 1);
-        head.Children.Add(age_);
+        Grid.SetColumn(meta, 1);
+        head.Children.Add(meta);
 
         var copy = new StackPanel { Spacing = 6 };
         copy.Children.Add(head);
@@ -193,11 +193,11 @@ public sealed class NoteRow : ShadedRow, INoteRow
             summary = string.Concat(parts.Select(part => part.Text));
             var tagged = Ui.Text(null, TextStyle.RowSummary, theme[PaletteColor.Muted], maxLines: 2);
 
-            foreach (var (text, struck) in parts)
+            foreach (var (text, matched) in parts)
             {
                 var run = new Microsoft.UI.Xaml.Documents.Run { Text = text };
 
-                if (struck)
+                if (matched)
                 {
                     run.Foreground = theme[PaletteColor.Ink];
                     run.FontWeight = FontWeights.SemiBold;
@@ -216,7 +216,7 @@ public sealed class NoteRow : ShadedRow, INoteRow
 
         // Badges and the byline share one line; when the last piece is text
         // it takes the remaining width.
-        var footer = new Grid { ColumnSpacing = 6, Margin = new Thickness(0, 4, 0, 0) };
+        var footer = new Grid { ColumnSpacing = Metrics.BadgeSpacing, Margin = new Thickness(0, 4, 0, 0) };
         var pieces = new List<FrameworkElement>();
         if (note.Stale)
         {
@@ -293,18 +293,18 @@ public sealed class NoteRow : ShadedRow, INoteRow
 
         if (month is { } heading)
         {
-            var heading_ = Ui.Text(null, TextStyle.SectionLabel, theme[PaletteColor.Muted], maxLines: 1);
-            heading_.CharacterSpacing = 140;
-            heading_.Margin = new Thickness(0, 14, 0, 8);
-            heading_.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run { Text = heading.Label });
-            heading_.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run
+            var headingText = Ui.Text(null, TextStyle.SectionLabel, theme[PaletteColor.Muted], maxLines: 1);
+            headingText.CharacterSpacing = 140;
+            headingText.Margin = new Thickness(0, 14, 0, 8);
+            headingText.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run { Text = heading.Label });
+            headingText.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run
             {
                 Text = "  " + ListText.Counted(heading.Count, "note"),
                 Foreground = theme[PaletteColor.FaintText],
                 FontWeight = FontWeights.Normal,
             });
 
-            _root.Children.Add(heading_);
+            _root.Children.Add(headingText);
         }
 
         _root.Children.Add(_card);

@@ -268,7 +268,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
     /// write goes to. A screen whose rows can belong to more than one team
     /// overrides this to report which.
     /// </summary>
-    protected virtual (bool Yes, long? Team) TeamOf(IReadOnlyList<NativeNote> notes)
+    protected virtual (bool Ready, long? Team) TeamOf(IReadOnlyList<NativeNote> notes)
     {
         return (notes.All(note => note.Filable), null);
     }
@@ -408,7 +408,7 @@ public abstract class NoteScreenBase : INativeListScreen, IListSideScreen, IDisp
         }
         // Without the bar the list keeps 24 of bottom padding. ShowBar raises this to 90 so the
         // bar does not cover the last row.
-        Rows.List.Padding = new Thickness(0, 0, 0, 24);
+        Rows.List.Padding = new Thickness(0, 0, 0, RowListView.BottomClearance);
         UpdateTicks();
         if (leaveFocus)
         {

@@ -577,10 +577,9 @@ public sealed class NotesListScreen : PagedNoteScreen
             // instead of as a toast on one being closed.
             if (action.After == "back" && IsTop && Window.ListSide.Screens.Count > 1)
             {
-                var screens = Window.ListSide.Screens;
                 // Read before Pop, since the screen second from the top becomes the top once this
                 // one is removed.
-                var beneath = screens[^2];
+                var beneath = Window.ListSide.Screens[^2];
                 Window.ListSide.Pop();
                 beneath.FormReturned(flash);
             }

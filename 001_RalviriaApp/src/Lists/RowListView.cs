@@ -20,7 +20,7 @@ namespace Ralviria.App.Lists;
 /// <summary>One kindoflist presentation: flat notes, optionally under day headers.</summary>
 public sealed class RowListView
 {
-    private const double BottomClearance = 24;
+    public const double BottomClearance = 24;
 
     // Every note container is driven straight off the pointer, so a click has
     // two paths into the open: the container's own tap, and the ListView's
@@ -370,18 +370,18 @@ public sealed class RowListView
     /// <summary>The nearest note within reach of a position that emptied out.</summary>
     private void FocusNear(int index)
     {
-        var item = List.Items.OfType<ListViewItem>().ToList();
+        var items = List.Items.OfType<ListViewItem>().ToList();
         // Tries the same index, then one above, then one further below and above, so the nearest
         // note wins, with the lower slot checked first at each distance.
         // The reach covers the old index too, since the rows above may be all that is left.
-        for (var distance = 0; distance < Math.Max(index, item.Count); distance++)
+        for (var distance = 0; distance < Math.Max(index, items.Count); distance++)
         foreach (var candidate in new[] { index + distance, index - distance - 1 })
         {
-            if (candidate < 0 || candidate >= item.Count) continue;
+            if (candidate < 0 || candidate >= items.Count) continue;
             // Header rows have no note and are skipped, so focus never lands on one.
-            if ((item[candidate].Tag as RowEntry)?.Note is null) continue;
+            if ((items[candidate].Tag as RowEntry)?.Note is null) continue;
 
-            item[candidate].Focus(FocusState.Programmatic);
+            items[candidate].Focus(FocusState.Programmatic);
             return;
         }
     }

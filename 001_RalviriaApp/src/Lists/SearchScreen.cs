@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralviria.App.Contracts;
+using Ralviria.App.Theme;
 using Ralviria.Core.Api;
 using Ralviria.Core.Json;
 using Ralviria.Core.Lists;
@@ -49,7 +50,7 @@ public sealed class SearchScreen : PagedNoteScreen
             Text = _query.Text,
             PlaceholderText = "Search notes",
             Margin = new Thickness(20, 14, 20, 4),
-            MaxWidth = 720,
+            MaxWidth = Metrics.ReadableListWidth,
             IsSpellCheckEnabled = false,
         };
         AutomationProperties.SetName(_field, "Search notes");
@@ -306,7 +307,7 @@ public sealed class SearchScreen : PagedNoteScreen
     }
 
     // Focuses the box once, and only when the search is still empty.
-    private void OnFieldLoaded(object _, RoutedEventArgs _2)
+    private void OnFieldLoaded(object sender, RoutedEventArgs e)
     {
         // Loaded can fire again when the box is re-attached. The flag keeps focus from being
         // stolen more than once.

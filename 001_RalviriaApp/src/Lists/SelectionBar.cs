@@ -73,7 +73,7 @@ public sealed class SelectionBar
             CornerRadius = new CornerRadius(18),
             Padding = new Thickness(18, 6, 8, 6),
             Margin = new Thickness(16, 0, 16, 12),
-            MaxWidth = 720,
+            MaxWidth = Metrics.ReadableListWidth,
             VerticalAlignment = VerticalAlignment.Bottom,
             Child = row
         };
