@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Color = Windows.UI.Color;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
+using Ralviria.Core.Lists;
 
 namespace Ralviria.App.Theme;
 
@@ -168,13 +169,13 @@ public static class Metrics
     /// </summary>
     public const double SidebarMaxWidth = 320;
     /// <summary>The list's width beside an open pane.</summary>
-    public const double ListWidthBesidePane = 400;
+    public const double ListWidthBesidePane = NotePaneState.ListWidth;
     /// <summary>The narrowest the page may be with the pane shown.</summary>
-    public const double PaneMinimumWidth = 900;
+    public const double PaneMinimumWidth = NotePaneState.MinimumWidth;
     /// <summary>
     /// Equal to ReadableListWidth, so the smallest window can still hold the readable list width.
     /// </summary>
-    public const double WindowMinWidth = 720;
+    public const double WindowMinWidth = ReadableListWidth;
     public const double WindowMinHeight = 520;
     public const double NewWindowWidth = 1400;
     public const double NewWindowHeight = 900;

@@ -142,11 +142,11 @@ public sealed class ModalPresenter : IModalPresenter
         try
         {
             dialog.Activate();
-            var leaving = await page.IsDirtyAsync()
+            var keepEditing = await page.IsDirtyAsync()
                 && !await Dialogs.ConfirmAsync(page.View.XamlRoot, "Discard what you typed?",
                     "The note you were writing will be lost.", "Discard", "Keep editing");
             // The user chose to keep editing, so the covering action must not go ahead.
-            if (leaving) return false;
+            if (keepEditing) return false;
             Dismiss();
             return true;
         }
