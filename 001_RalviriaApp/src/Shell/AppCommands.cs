@@ -27,7 +27,7 @@ public sealed class AppCommands : IAppCommands
     private static readonly TimeSpan RepeatWindow = TimeSpan.FromMilliseconds(120);
     private const int F6Key = 0x75;
 
-    private readonly List<(MenuFlyoutItem Accelerator, AppCommand Command)> _items = new();
+    private readonly List<(MenuFlyoutItem Item, AppCommand Command)> _items = new();
     private readonly MenuFlyoutItem _restartToUpdate = new()
     {
         Text = "Restart to Update",
@@ -67,9 +67,9 @@ public sealed class AppCommands : IAppCommands
 
     public void NotifyCanExecuteChanged()
     {
-        foreach (var (accelerator, command) in _items)
+        foreach (var (item, command) in _items)
         {
-            accelerator.IsEnabled = CanExecute(command);
+            item.IsEnabled = CanExecute(command);
         }
         CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
@@ -227,15 +227,15 @@ public sealed class AppCommands : IAppCommands
 
                 // A non-separator entry must carry a command; a null here throws.
                 var command = entry.Command!.Value;
-                var accelerator = new MenuFlyoutItem
+                var item = new MenuFlyoutItem
                 {
                     Text = Shortcuts.TitleOf(entry),
                     KeyboardAcceleratorTextOverride = Shortcuts.ChordOf(entry)?.Display ?? "",
                     Icon = IconFor(command),
                 };
-                accelerator.Click += (_, _) => Execute(command);
-                _items.Add((accelerator, command));
-                menu.Items.Add(accelerator);
+                item.Click += (_, _) => Execute(command);
+                _items.Add((item, command));
+                menu.Items.Add(item);
                 // The restart item sits right after Check for Updates and is not in _items, so
                 // enablement never touches it; only OnUpdateReady changes its visibility.
                 if (command == AppCommand.CheckForUpdates)
@@ -552,14 +552,13 @@ public sealed class AppCommands : IAppCommands
             return;
         }
 
-        var version = BuildInfo.Version;
         var dialog = new ContentDialog
         {
             XamlRoot = root,
             Title = "Ralviria for Windows",
             Content = new TextBlock
             {
-                Text = $"Version {version}\nYour notes, readable by your AI.\n{_window.Services.Server.BaseUri.Host}",
+                Text = $"Version {BuildInfo.Version}\nYour notes, readable by your AI.\n{_window.Services.Server.BaseUri.Host}",
                 TextWrapping = TextWrapping.Wrap,
                 IsTextSelectionEnabled = true,
             },

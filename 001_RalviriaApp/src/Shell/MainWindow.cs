@@ -273,7 +273,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// Remembers a link for this window before anyone is signed in, so that the same link can
-    /// land after signing in (ADR-0058); note windows do not hold one.
+    /// land after signing in; note windows do not hold one.
     /// </summary>
     public void Hold(Uri url)
     {
@@ -288,7 +288,7 @@ public sealed class MainWindow : IAppWindow
     /// <summary>
     /// Re-applies the remembered presenter once the window is in sight: an overlapped window
     /// created maximized keeps the restored bounds, so the maximize is asked again once the
-    /// window is loaded (Composition.md "window placement").
+    /// window is loaded.
     /// </summary>
     public void ApplyRestoredPresenter()
     {
@@ -300,7 +300,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// The app came back from the background: the sidebar and the top of the list side are
-    /// refreshed (ADR-0044).
+    /// refreshed.
     /// </summary>
     public void ReturnedFromAway()
     {
@@ -317,7 +317,7 @@ public sealed class MainWindow : IAppWindow
     }
 
     /// <summary>
-    /// A list changed through another window or a sync pass (ADR-0106): the sidebar is refreshed
+    /// A list changed through another window or a sync pass: the sidebar is refreshed
     /// and the native list screen on top, if any, is reloaded; the pane is left alone.
     /// </summary>
     public void ListsChangedElsewhere()
@@ -425,7 +425,7 @@ public sealed class MainWindow : IAppWindow
         {
             return _sidebar.TakeFocus();
         }
-        var start = region == WindowRegion.Pane ? (DependencyObject)_paneHost : _listHost;
+        var start = region == WindowRegion.Pane ? _paneHost : _listHost;
         if (FocusManager.FindFirstFocusableElement(start) is not UIElement element)
         {
             return false;
@@ -520,23 +520,23 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// The list side's top changed: the note pane follows the list on top when that list has a
-    /// note pane (ADR-0071), and the title and commands follow it too.
+    /// note pane, and the title and commands follow it too.
     /// </summary>
     private void TopChanged()
     {
         var top = ListSide.Top;
-        // Only a different top screen is re-subscribed, so the same screen never gets OnTopChanged
+        // Only a different top screen is re-subscribed, so the same screen never gets OnTopScreenChanged
         // attached twice.
         if (!ReferenceEquals(_watchedTop, top))
         {
             if (_watchedTop is not null)
             {
-                _watchedTop.Changed -= OnTopChanged;
+                _watchedTop.Changed -= OnTopScreenChanged;
             }
             _watchedTop = top;
             if (top is not null)
             {
-                top.Changed += OnTopChanged;
+                top.Changed += OnTopScreenChanged;
             }
         }
         // The pane follows the top only when it is a native list with a note pane in a main
@@ -550,7 +550,7 @@ public sealed class MainWindow : IAppWindow
 
     /// <summary>
     /// The note pane has the final say over the title while it holds a note; a pane-less screen
-    /// or the placeholder is named by its own page (ADR-0071).
+    /// or the placeholder is named by its own page.
     /// </summary>
     private void RefreshTitle()
     {
@@ -562,7 +562,7 @@ public sealed class MainWindow : IAppWindow
         SetTitle(string.IsNullOrWhiteSpace(note) ? ListSide.Top?.Title : note);
     }
 
-    private void OnTopChanged(object? sender, EventArgs args)
+    private void OnTopScreenChanged(object? sender, EventArgs args)
     {
         RefreshTitle();
         _commands.NotifyCanExecuteChanged();
@@ -581,7 +581,7 @@ public sealed class MainWindow : IAppWindow
         }
         var wasWide = PaneState.Wide;
         // The list side is everything after the sidebar and its one-pixel edge.
-        var listWidth = _columns.ActualWidth - (_sidebar.IsVisible && !IsNoteWindow ? 301 : 0);
+        var listWidth = _columns.ActualWidth - (_sidebar.IsVisible && !IsNoteWindow ? Metrics.SidebarWidth + 1 : 0);
         var narrowed = IsNoteWindow ? null : PaneState.SetWidth(listWidth);
         LayOutColumns();
         // A note moved off the pane by narrowing is routed onto the list side without animation.
@@ -637,16 +637,16 @@ public sealed class MainWindow : IAppWindow
     /// </summary>
     private void LayOutColumns()
     {
-        var signedIn = IsSignedIn && !IsNoteWindow;
-        _sidebarHost.Visibility = signedIn ? Visibility.Visible : Visibility.Collapsed;
+        var hasSidebar = IsSignedIn && !IsNoteWindow;
+        _sidebarHost.Visibility = hasSidebar ? Visibility.Visible : Visibility.Collapsed;
         // The edge shows only alongside a visible sidebar; the sidebar host itself stays in place
         // once signed in.
-        _sidebarEdge.Visibility = signedIn && _sidebar.IsVisible ? Visibility.Visible : Visibility.Collapsed;
+        _sidebarEdge.Visibility = hasSidebar && _sidebar.IsVisible ? Visibility.Visible : Visibility.Collapsed;
         if (PaneState.ShowsPane && IsSignedIn && !IsNoteWindow)
         {
             // With the pane showing, the list is fixed at 400 pixels and the pane takes the rest;
             // otherwise the list takes all and the pane column is zero.
-            _listColumn.Width = new GridLength(400, GridUnitType.Pixel);
+            _listColumn.Width = new GridLength(Metrics.ListWidthBesidePane, GridUnitType.Pixel);
             _paneColumn.Width = new GridLength(1, GridUnitType.Star);
             _paneHost.Visibility = Visibility.Visible;
         }
@@ -667,8 +667,8 @@ public sealed class MainWindow : IAppWindow
             var scale = Scale();
             // The minimum size is given in effective pixels and scaled to the window's DPI; at 144
             // DPI the scale is 1.5, so 720×520 becomes 1080×780.
-            presenter.PreferredMinimumWidth = (int)(720 * scale);
-            presenter.PreferredMinimumHeight = (int)(520 * scale);
+            presenter.PreferredMinimumWidth = (int)(Metrics.WindowMinWidth * scale);
+            presenter.PreferredMinimumHeight = (int)(Metrics.WindowMinHeight * scale);
         }
         Place(cascadeFrom);
         if (_restoring is { SidebarVisible: false })
@@ -676,8 +676,7 @@ public sealed class MainWindow : IAppWindow
             _sidebar.IsVisible = false;
         }
         // The normal bounds are what restoring goes back to after a maximize, so a window is
-        // always captured at the place it was last in its normal state (Composition.md
-        // "window placement").
+        // always captured at the place it was last in its normal state.
         appWindow.Changed += (sender, args) =>
         {
             // Changes that move, resize or change presenter state are the only ones that matter to
@@ -696,8 +695,7 @@ public sealed class MainWindow : IAppWindow
         };
         _root.Loaded += (_, _) =>
         {
-            // The scale is only trusted once there is a tree to ask (Composition.md
-            // "window placement, the DPI").
+            // The scale is only trusted once there is a tree to ask.
             if (XamlRoot is { } root)
             {
                 root.Changed += (_, _) => UpdateMinimumSize();
@@ -714,8 +712,8 @@ public sealed class MainWindow : IAppWindow
         // The XAML rasterization scale is preferred once it exists; before that the DPI of the
         // window handle is used.
         var scale = XamlRoot?.RasterizationScale ?? Scale();
-        presenter.PreferredMinimumWidth = (int)(720 * scale);
-        presenter.PreferredMinimumHeight = (int)(520 * scale);
+        presenter.PreferredMinimumWidth = (int)(Metrics.WindowMinWidth * scale);
+        presenter.PreferredMinimumHeight = (int)(Metrics.WindowMinHeight * scale);
     }
 
     /// <summary>
@@ -738,8 +736,8 @@ public sealed class MainWindow : IAppWindow
             _normalBounds = rect;
             return;
         }
-        var width = (int)((IsNoteWindow ? 900.0 : 1400) * scale);
-        var height = (int)(900 * scale);
+        var width = (int)((IsNoteWindow ? Metrics.NoteWindowWidth : Metrics.NewWindowWidth) * scale);
+        var height = (int)(Metrics.NewWindowHeight * scale);
         // The work area of the display the window is on, or of the primary one.
         var area = DisplayArea.GetFromWindowId(appWindow.Id, DisplayAreaFallback.Primary).WorkArea;
         int x;
@@ -759,9 +757,9 @@ public sealed class MainWindow : IAppWindow
             x = area.X + Math.Max(0, (area.Width - width) / 2);
             y = area.Y + Math.Max(0, (area.Height - height) / 2);
         }
-        var rect2 = Clamp(new RectInt32(x, y, width, height));
-        appWindow.MoveAndResize(rect2);
-        _normalBounds = rect2;
+        var bounds = Clamp(new RectInt32(x, y, width, height));
+        appWindow.MoveAndResize(bounds);
+        _normalBounds = bounds;
     }
 
     /// <summary>
@@ -902,8 +900,7 @@ public sealed class MainWindow : IAppWindow
         var destination = AuthLanding.Destination(sidePage, location, dashboard, server);
         // The sign-in pages go first, so the dashboard is the root the landing stacks on.
         foreach (var screen in _listSide.Screens.ToList()) _listSide.Remove(screen);
-        // The dashboard is put under a link that lands elsewhere, so Back from that leads to it
-        // (ADR-0026).
+        // The dashboard is put under a link that lands elsewhere, so Back from that leads to it.
         Navigator.Route(dashboard, VisitSource.SignIn, new VisitOptions { Animated = false });
         if (destination is not null)
         {
@@ -913,7 +910,7 @@ public sealed class MainWindow : IAppWindow
         if (notePage is not null && Router.IsNotePage(notePage) && PaneState.Current is null)
         {
             // The note the window was on at quit: in the pane when it shows, otherwise visited
-            // over a native list (ADR-0071).
+            // over a native list.
             if (PaneState.ShowsPane)
             {
                 PaneState.Show(AutoOpenMark.Add(notePage));
@@ -946,7 +943,7 @@ public sealed class MainWindow : IAppWindow
         Services.Theme.Changed -= _onThemeChanged;
         if (_watchedTop is not null)
         {
-            _watchedTop.Changed -= OnTopChanged;
+            _watchedTop.Changed -= OnTopScreenChanged;
         }
         _sidebar.Detach();
         _toasts.Detach();

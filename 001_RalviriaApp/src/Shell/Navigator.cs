@@ -38,14 +38,14 @@ public sealed class Navigator : INavigator
     public RouteDecision Decide(Uri url, VisitSource source, VisitOptions? options = null)
     {
         options ??= new VisitOptions();
-        var listSide = _window.ListSide.Top;
+        var top = _window.ListSide.Top;
         var request = new VisitRequest(url, source)
         {
             Action = options.Action,
             IsFormResponse = options.IsFormResponse,
             SignedIn = _window.IsSignedIn,
-            PaneAvailable = !_window.IsNoteWindow && _window.PaneState.Wide && listSide is INativeListScreen { HasNotePane: true },
-            ListSideUrl = listSide?.Url,
+            PaneAvailable = !_window.IsNoteWindow && _window.PaneState.Wide && top is INativeListScreen { HasNotePane: true },
+            ListSideUrl = top?.Url,
             ListSideAtRoot = _window.ListSide.Screens.Count <= 1,
         };
         return _window.Services.Router.Decide(request);
@@ -56,7 +56,7 @@ public sealed class Navigator : INavigator
         options ??= new VisitOptions();
         var decision = Decide(url, source, options);
 
-        // A place on a note window is for the main one (28): hand the visit to the main window, which
+        // A place on a note window is for the main one: hand the visit to the main window, which
         // returns to the list and opens the place, and put this note window away untouched.
         if (_window.IsNoteWindow && _window.IsSignedIn && IsPlace(decision))
             if (_window.Services.Windows is WindowManager windows)
@@ -73,7 +73,7 @@ public sealed class Navigator : INavigator
                 return decision;
             }
 
-        // Snapshot for #14: screens that stay on top must reload to show what just changed here.
+        // Snapshot: screens that stay on top must reload to show what just changed here.
         var listScreens = decision.RefreshLists ? _window.ListSide.Screens.OfType<INativeListScreen>().ToList() : null;
 
         // The modal and the pane are only put away after the decision has been made.
@@ -117,12 +117,12 @@ public sealed class Navigator : INavigator
         if (listScreens is not null)
         {
             // When this visit rebuilt the list, the sidebar rebuilds its row first so both agree
-            // on what is current; the native screens then reload from the server (#14).
+            // on what is current; the native screens then reload from the server.
             _window.Sidebar.Refresh(force: true);
             foreach (var screen in listScreens)
                 if (_window.ListSide.Screens.Contains(screen)) screen.Reload(false);
 
-            // The rebuild above covers this window only. A second main window (26) would otherwise
+            // The rebuild above covers this window only. A second main window would otherwise
             // keep the list it has right now ‒ including an item that has just been deleted.
             foreach (var window in Services.Windows.All.OfType<MainWindow>())
                 if (window != _window) window.ListsChangedElsewhere();
@@ -183,7 +183,7 @@ public sealed class Navigator : INavigator
         var flash = options.IsFormResponse ? NativeFlash.FromHtml(options.ResponseHtml) : null;
 
         // A form's redirect to a list that is already on screen elsewhere in the stack returns to
-        // that screen rather than stacking a copy of it (#5).
+        // that screen rather than stacking a copy of it.
         if (decision.IsFormReturn)
         {
             // LastOrDefault picks the matching screen nearest the top, so PopTo removes as few
@@ -197,14 +197,14 @@ public sealed class Navigator : INavigator
             }
         }
 
-        var screenObj = Services.ListScreens.Create(decision.List!, url, _window);
+        var listScreen = Services.ListScreens.Create(decision.List!, url, _window);
         // Sidebar and initial visits replace the stack instead of pushing onto it, and an initial
         // visit never animates.
         var presentation = source is VisitSource.Sidebar or VisitSource.Initial ? WebPresentation.Root : WebPresentation.Default;
-        _window.ListSide.Show(screenObj, presentation, options.Animated && source != VisitSource.Initial);
+        _window.ListSide.Show(listScreen, presentation, options.Animated && source != VisitSource.Initial);
         // A newly created list also gets the flash, so a form's message shows whether the list was
         // reused or not.
-        if (decision.IsFormReturn) screenObj.FormReturned(flash);
+        if (decision.IsFormReturn) listScreen.FormReturned(flash);
     }
 
     private void ShowPage(RouteDecision decision, Uri url, VisitOptions options)
@@ -215,9 +215,9 @@ public sealed class Navigator : INavigator
             return;
         }
 
-        if (decision.Presentation == WebPresentation.Push && _window.ListSide.Top is IWebPageScreen similar)
+        if (decision.Presentation == WebPresentation.Push && _window.ListSide.Top is IWebPageScreen topPage)
         {
-            similar.Visit(url, options); // a path-changing link stays a place in the page screen ‒ no deeper stack
+            topPage.Visit(url, options); // a path-changing link stays a place in the page screen ‒ no deeper stack
             return;
         }
 
@@ -226,7 +226,7 @@ public sealed class Navigator : INavigator
         var role = !_window.IsSignedIn ? WebPageRole.SignIn :
             _window.IsNoteWindow && _window.ListSide.Screens.Count == 0 ? WebPageRole.NoteWindow :
             WebPageRole.ListSide;
-        var screenObj = Services.WebPages.CreatePage(url, role, _window, options);
-        _window.ListSide.Show(screenObj, decision.Presentation, options.Animated);
+        var page = Services.WebPages.CreatePage(url, role, _window, options);
+        _window.ListSide.Show(page, decision.Presentation, options.Animated);
     }
 }
